@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+
+namespace MW_ERP_Integration.Shared_Code
+{
+    /// <summary>
+    /// Resolves GARVAREN.dll from the same fixed shared folder as GARVAREN.Common.
+    /// </summary>
+    class GarvarenLicensing_AsmResolver : AssemblyResolver
+    {
+        #region overridden properties
+        public override string FileNameNoExt
+        {
+            get { return "GARVAREN"; }
+        }
+        public override string FileExt
+        {
+            get { return ".dll"; }
+        }
+        public override List<string> PossibleFolders
+        {
+            get
+            {
+                List<string> retVal = new List<string>();
+                retVal.Add(@"C:\Program Files (x86)\Common Files\Dalderio\GARVAREN\Shared");
+                return retVal;
+            }
+        }
+        #endregion
+    }
+}
