@@ -67,4 +67,10 @@ public interface IDatabaseConnection
 	bool IsQuerySafe(string query);
 	bool IsValidDocFilter(string query);
 	bool TableExists(string tableName);
+	/// <summary>
+	/// Parameterized forms for new SQL: each key of parameters names an @parameter of the text.
+	/// </summary>
+	DataTable GetDataTable(string query, IDictionary<string, object> parameters);
+	bool ExecuteCommand(string cmd, IDictionary<string, object> parameters);
+	string GetValue(string query, IDictionary<string, object> parameters);
 }

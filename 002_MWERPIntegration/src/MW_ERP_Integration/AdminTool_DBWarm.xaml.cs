@@ -159,6 +159,7 @@ namespace MW_ERP_Integration
             if(SaveOk && OkHit)
             {
                 //Close the window, we're done.
+                OptionHasChanged = false;
                 Close();
             }
             else

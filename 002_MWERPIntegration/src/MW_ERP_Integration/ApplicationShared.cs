@@ -1,6 +1,6 @@
 using MW_ERP_Integration.BOM;
 using MW_ERP_Integration.ErpIntegrators;
-using SharedCode;
+using static SharedCode;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -715,7 +715,7 @@ namespace MW_ERP_Integration
         // For fields whose primary document is the model, the value is taken from the linked
         // drawing first when one exists. An empty drawing value falls through to the model's own
         // value below.
-        if (field.PrimaryDoc == ItemMasterFieldToExport.DocumentType.Model && linkedParentDrawing > 0L)
+        if (field.PrimaryDoc == PrimaryDocumentType.Model && linkedParentDrawing > 0L)
         {
           if (field.Table.ToUpper() == Localizer.DocTable.ToUpper())
           {

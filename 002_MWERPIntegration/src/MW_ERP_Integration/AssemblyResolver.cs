@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using SharedCode;
+using static SharedCode;
 
 namespace MW_ERP_Integration
 {

@@ -1,3 +1,4 @@
+using Dalderio.Addin.Integration;
 using System;
 using System.Reflection;
 

@@ -122,7 +122,7 @@ namespace MW_ERP_Integration
                 if (string.IsNullOrEmpty(_parFile) || string.IsNullOrWhiteSpace(_parFile))
                 {
                     //Log
-                    _ = SharedCode.Log.TraceStart(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                    SharedCode.Log.TraceStart(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
 
                     //Get the current dir
                     //Our application binaries are in the parent dir to the parameter file directory.  Job Manager sets the working (current) dir to the .exe folder
@@ -137,7 +137,7 @@ namespace MW_ERP_Integration
                     _parFile = System.IO.Path.Combine(ParDir, "IXTADOR ERP Integration", "BomOptions.xml");
 
                     //Log
-                    _ = SharedCode.Log.TraceEnd(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString(), _parFile);
+                    SharedCode.Log.TraceEnd(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString(), _parFile);
                 }
 
                 return _parFile;
@@ -166,9 +166,9 @@ namespace MW_ERP_Integration
                     LoadMe();
                 }
                 // The caller's list becomes the stored one, and later changes to that list are
-                // what SaveMe writes. MainBom keeps its cached template even after the list is
-                // replaced.
+                // what SaveMe writes. The cached main template goes with the old list.
                 _okBoms = value;
+                _mainBom = null;
             }
         }
 #pragma warning restore CS8603 // Possible null reference return.
@@ -802,7 +802,7 @@ namespace MW_ERP_Integration
         private void LoadMe()
         {
             //Log
-            _ = SharedCode.Log.TraceStart(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
+            SharedCode.Log.TraceStart(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
 
             // Not yet loaded
             _iLoaded = false;
@@ -831,7 +831,7 @@ namespace MW_ERP_Integration
                 catch (Exception Ex)
                 {
                     MyXml = null;
-                    _ = SharedCode.Log.WriteError(Ex, "Unable to load parameter file as XML: " + ParFile, GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                    SharedCode.Log.WriteError(Ex, "Unable to load parameter file as XML: " + ParFile, GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
                 }
 
                 //Valid XML?
@@ -1208,7 +1208,7 @@ namespace MW_ERP_Integration
                 // A missing file means the administrator has never saved settings. All other
                 // fields keep their defaults.
                 _notConfigured = true;
-                _ = SharedCode.Log.WriteError("Bom Settings file does not exist " + ParFile, GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                SharedCode.Log.WriteError("Bom Settings file does not exist " + ParFile, GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
 
             //Sort the custom additions
@@ -1222,7 +1222,7 @@ namespace MW_ERP_Integration
             _iLoaded = true;
 
             //Close the log
-            _ = SharedCode.Log.TraceEnd(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
+            SharedCode.Log.TraceEnd(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
         }
 
         /// <summary>
@@ -1231,7 +1231,7 @@ namespace MW_ERP_Integration
         internal bool SaveMe(ref string errMsg)
         {
             //Log
-            _ = SharedCode.Log.TraceStart(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
+            SharedCode.Log.TraceStart(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
 
             // errMsg comes back empty on success and holds a translated, user-facing message on
             // failure. Details of the failure go to the log.
@@ -1258,7 +1258,7 @@ namespace MW_ERP_Integration
                 }
                 catch (Exception Ex)
                 {
-                    _ = SharedCode.Log.WriteError(Ex, "Unable to open file as writable: " + ParFile, GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                    SharedCode.Log.WriteError(Ex, "Unable to open file as writable: " + ParFile, GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
                     XmlStream = null;
                     errMsg = ApplicationShared.MyLocalizer.TranslateThis("Unable to write to file:") + " " + ParFile;
                 }
@@ -1277,7 +1277,7 @@ namespace MW_ERP_Integration
             }
             else
             {
-                _ = SharedCode.Log.WriteError("Unable to convert the options to XML", GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                SharedCode.Log.WriteError("Unable to convert the options to XML", GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
                 errMsg = ApplicationShared.MyLocalizer.TranslateThis("Unable to convert the options to XML.") + "  " + ApplicationShared.MyLocalizer.TranslateThis("Please see the log for more details.");
             }
 
@@ -1290,7 +1290,7 @@ namespace MW_ERP_Integration
             }
 
             //Close the log
-            _ = SharedCode.Log.TraceEnd(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString(), functionReturnValue.ToString());
+            SharedCode.Log.TraceEnd(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString(), functionReturnValue.ToString());
 
             return functionReturnValue;
         }
@@ -1301,7 +1301,7 @@ namespace MW_ERP_Integration
         private XElement ToXmlElement()
         {
             //Log
-            _ = SharedCode.Log.TraceStart(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
+            SharedCode.Log.TraceStart(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
 
             //Return var
             XElement ReturnVar = null;
@@ -1427,11 +1427,11 @@ namespace MW_ERP_Integration
             }
             catch (Exception ex)
             {
-                _ = SharedCode.Log.WriteError(ex, "Unable to convert class to XML Element", GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
+                SharedCode.Log.WriteError(ex, "Unable to convert class to XML Element", GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
 
             //Close the log
-            _ = SharedCode.Log.TraceEnd(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
+            SharedCode.Log.TraceEnd(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
 
             //Finish
             return ReturnVar;
@@ -1443,7 +1443,7 @@ namespace MW_ERP_Integration
         internal bool AllStatesAllowed()
         {
             //Log
-            _ = SharedCode.Log.TraceStart(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
+            SharedCode.Log.TraceStart(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
 
             //Return value
             bool functionReturnValue = false;
@@ -1456,7 +1456,7 @@ namespace MW_ERP_Integration
             }
 
             //Log
-            _ = SharedCode.Log.TraceEnd(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString(), functionReturnValue.ToString());
+            SharedCode.Log.TraceEnd(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString(), functionReturnValue.ToString());
 
             //Finish
             return functionReturnValue;
@@ -1468,7 +1468,7 @@ namespace MW_ERP_Integration
         internal bool AllMakeBuyAllowed()
         {
             //Log
-            _ = SharedCode.Log.TraceStart(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
+            SharedCode.Log.TraceStart(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
 
             //Return value
             bool functionReturnValue = false;
@@ -1481,7 +1481,7 @@ namespace MW_ERP_Integration
             }
 
             //Log
-            _ = SharedCode.Log.TraceEnd(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString(), functionReturnValue.ToString());
+            SharedCode.Log.TraceEnd(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString(), functionReturnValue.ToString());
 
             //Finish
             return functionReturnValue;
@@ -1493,7 +1493,7 @@ namespace MW_ERP_Integration
         internal bool AllRevsAllowed()
         {
             //Log
-            _ = SharedCode.Log.TraceStart(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
+            SharedCode.Log.TraceStart(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
 
             //Return value
             bool functionReturnValue = false;
@@ -1518,7 +1518,7 @@ namespace MW_ERP_Integration
             }
 
             //Log
-            _ = SharedCode.Log.TraceEnd(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString(), functionReturnValue.ToString());
+            SharedCode.Log.TraceEnd(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString(), functionReturnValue.ToString());
 
             //Finish
             return functionReturnValue;
@@ -1530,7 +1530,7 @@ namespace MW_ERP_Integration
         internal bool AllConfigRevsAllowed()
         {
             //Log
-            _ = SharedCode.Log.TraceStart(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
+            SharedCode.Log.TraceStart(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
 
             //Return value
             bool functionReturnValue = false;
@@ -1552,7 +1552,7 @@ namespace MW_ERP_Integration
             }
 
             //Log
-            _ = SharedCode.Log.TraceEnd(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString(), functionReturnValue.ToString());
+            SharedCode.Log.TraceEnd(GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString(), functionReturnValue.ToString());
 
             //Finish
             return functionReturnValue;

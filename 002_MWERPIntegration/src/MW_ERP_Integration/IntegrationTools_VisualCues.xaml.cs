@@ -6,9 +6,8 @@ using System.Reflection;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using SharedCode;
+using static SharedCode;
 using System.IO;
-using MW_ERP_Integration.SharedCode;
 
 namespace MW_ERP_Integration {
     /// <summary>

@@ -1,5 +1,4 @@
 using GARVAREN;
-using MW_ERP_Integration.ApplicationClasses;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

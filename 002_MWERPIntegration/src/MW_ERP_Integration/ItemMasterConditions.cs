@@ -3,7 +3,7 @@ using System.Reflection;
 using System.Windows;
 using System.Collections.Generic;
 using System.Xml.Linq;
-using SharedCode;
+using static SharedCode;
 
 
 namespace MW_ERP_Integration

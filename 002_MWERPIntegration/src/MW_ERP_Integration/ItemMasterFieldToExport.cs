@@ -1,6 +1,6 @@
 using System;
 using GARVAREN;
-using SharedCode;
+using static SharedCode;
 using System.ComponentModel;
 using System.Collections.Generic;
 using System.Windows.Controls;

@@ -6,7 +6,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using MW_ERP_Integration.SharedCode;
+using static SharedCode;
 
 namespace MW_ERP_Integration
 {

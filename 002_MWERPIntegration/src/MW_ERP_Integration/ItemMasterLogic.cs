@@ -4,7 +4,7 @@ using System.Text;
 using GARVAREN;
 using System.Data;
 using System.Data.OleDb;
-using SharedCode;
+using static SharedCode;
 
 namespace MW_ERP_Integration
 {

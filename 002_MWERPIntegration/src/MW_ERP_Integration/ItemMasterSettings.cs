@@ -5,8 +5,8 @@ using System.Reflection;
 using System.Text;
 using System.Xml.Linq;
 using System.Xml.XPath;
-using ApplicationShared;
-using SharedCode;
+using static MW_ERP_Integration.ApplicationShared;
+using static SharedCode;
 
 namespace MW_ERP_Integration
 {
@@ -229,7 +229,7 @@ namespace MW_ERP_Integration
                 }
 
                 //needs upper level info checked
-                else if (_conditionsMain.AllowSpecificRevs && _conditionsMain.SpecificConfigRevsAllowed == "")
+                else if (_conditionsMain.AllowSpecificRevs && _conditionsMain.SpecificRevsAllowed == "")
                 {
                     _notConfigured = true;
                 }

@@ -1,5 +1,5 @@
 #pragma warning disable 1591
-using SharedCode;
+using static SharedCode;
 using System;
 using System.Linq;
 using System.Reflection;
@@ -69,7 +69,7 @@ namespace MW_ERP_Integration
             }
 
             // doLogging is passed on so the helper also stays silent while NLog is being resolved.
-            var assembly = AsmResolveHelp.ResolveThis(assemblyName: assemblyName, doLogging: doLogging);
+            var assembly = AsmResolveHelp.ResolveThis(asmName: assemblyName, useLogging: doLogging);
             if (doLogging)
             {
                 if (assembly is null)

@@ -1,5 +1,5 @@
-using ApplicationShared;
-using SharedCode;
+using static MW_ERP_Integration.ApplicationShared;
+using static SharedCode;
 using System;
 
 namespace MW_ERP_Integration.ErpIntegrators

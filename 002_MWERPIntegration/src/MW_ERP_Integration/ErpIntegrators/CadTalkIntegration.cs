@@ -1,6 +1,6 @@
 using ADODB;
-using ApplicationShared;
-using SharedCode;
+using static MW_ERP_Integration.ApplicationShared;
+using static SharedCode;
 
 namespace MW_ERP_Integration.ErpIntegrators
 {

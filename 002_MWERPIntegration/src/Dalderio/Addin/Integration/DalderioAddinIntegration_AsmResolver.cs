@@ -1,3 +1,4 @@
+using MW_ERP_Integration;
 using System.Collections.Generic;
 
 namespace Dalderio.Addin.Integration
