@@ -25,8 +25,16 @@ internal static class Program
         }
         ParameterInfo[] parameters = entry.GetParameters();
         object[] values = parameters.Select((p, i) => Convert.ChangeType(i + 1 < args.Length ? args[i + 1] : "", p.ParameterType.IsByRef ? p.ParameterType.GetElementType() : p.ParameterType)).ToArray();
-        object result = entry.Invoke(addIn, values);
-        Console.WriteLine(args[0] + " returned " + (result ?? "(void)"));
-        return 0;
+        try
+        {
+            object result = entry.Invoke(addIn, values);
+            Console.WriteLine(args[0] + " returned " + (result ?? "(void)"));
+            return 0;
+        }
+        catch (TargetInvocationException ex)
+        {
+            Console.WriteLine(args[0] + " failed: " + ex.InnerException.Message);
+            return 2;
+        }
     }
 }
