@@ -307,8 +307,7 @@ namespace MW_ERP_Integration
             set
             {
                 _maxLenEnabled = value;
-                // Notification is raised under the name MaxLenReadOnly, not MaxLenEnabled.
-                ChangeProperty("MaxLenReadOnly");
+                ChangeProperty("MaxLenEnabled");
             }
         }
 

@@ -87,6 +87,9 @@ namespace MW_ERP_Integration.BOM
 		public BomChecker(long docUid, string parFile)
         {
             InitializeComponent();
+            gridModified.SizeChanged += (s, e) => HGridModified = e.NewSize.Height;
+            gridNew.SizeChanged += (s, e) => HGridNew = e.NewSize.Height;
+            gridRemvoed.SizeChanged += (s, e) => HGridRemoved = e.NewSize.Height;
             DocUid = docUid;
              BomParFile = parFile;
             DataContext = this;
