@@ -313,4 +313,25 @@ public class BomRulesTests
         Assert.StartsWith("UPDATE DOCUMENT SET MW_ERP_BOM_REV = REVISION,", db.Commands[1]);
         Assert.Equal("UPDATE REVISIONS SET MW_ERP_BOM_BY = 'tester', MW_ERP_BOM_DATE = GETDATE() WHERE DOCUMENT_UNIQUE_ID = 6 AND REVISION = 'O''B'", db.Commands[2]);
     }
+
+    [Fact]
+    public void ThePushEventIsLoggedOnlyOnceTheErpCompletedIt()
+    {
+        BomTests.SchemaDatabase db = BomTests.Setup(NoHost);
+        db.SetDocument(5, "ID", "ASM-5");
+        db.SetDocument(5, "STATE", "Released");
+        db.SetDocument(5, "REVISION", "B");
+
+        ApplicationShared.AddBOMEventToEventLog(5, "DBWBOM_STD", 12);
+        Assert.Empty(db.Commands);
+
+        db.Answer("SELECT COMPLETED FROM DBWBOM_STD", "2026-12-13 10:00:00");
+        ApplicationShared.AddBOMEventToEventLog(5, "DBWBOM_STD", 12);
+        Assert.Equal(2, db.Commands.Count);
+        Assert.Contains("(5, 'Released', 'B',", db.Commands[0]);
+        Assert.Contains("'tester', '2026-12-13 10:00:00'", db.Commands[0]);
+        Assert.Contains("2, 'PUSHED BOM INFORMATION', 12, 'DBWBOM_STD')", db.Commands[0]);
+        Assert.Contains("'COMPONENT IN BOM (ASM-5)'", db.Commands[1]);
+        Assert.Contains("WHERE B.PUSHED_TO_ERP = 1", db.Commands[1]);
+    }
 }
