@@ -10,7 +10,7 @@
   - The columns the add-in writes on DOCUMENT and REVISIONS when a document is pushed or flagged.
   - The push and flag rights the DBWarm admin tool keeps on DBWARM and DBWORKS_USERS.
   - dbo.GetAllDescendants and dbo.TraverseDownTreeInner: the walk down PARENT_CHILD that the
-    item-master push and the item-master data check use.
+    item-master push and the item-master data check use; it gives the starting document too.
 */
 
 IF OBJECT_ID('dbo.MW_ERP_ITEM_MASTER', 'U') IS NULL
@@ -150,8 +150,8 @@ IF OBJECT_ID('dbo.GetAllDescendants', 'P') IS NULL
     EXEC('CREATE PROCEDURE dbo.GetAllDescendants AS RETURN 0');
 GO
 
--- One column: the UNIQUE_ID of every document below @uid (not @uid itself), down to @levels
--- levels (the add-in passes 9999 for no limit), nearest levels first.
+-- One column: the UNIQUE_ID of @uid itself (level 0) and of every document below it, down to
+-- @levels levels (the add-in passes 9999 for no limit), nearest levels first.
 ALTER PROCEDURE dbo.GetAllDescendants
     @uid BIGINT,
     @levels INT
@@ -159,6 +159,7 @@ AS
 BEGIN
     SET NOCOUNT ON;
     CREATE TABLE #DESCENDANTS (UNIQUE_ID BIGINT NOT NULL PRIMARY KEY, TREE_LEVEL INT NOT NULL);
+    INSERT INTO #DESCENDANTS (UNIQUE_ID, TREE_LEVEL) VALUES (@uid, 0);
     EXEC dbo.TraverseDownTreeInner @uid, @levels;
     SELECT UNIQUE_ID FROM #DESCENDANTS ORDER BY TREE_LEVEL, UNIQUE_ID;
 END

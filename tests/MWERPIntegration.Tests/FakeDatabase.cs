@@ -5,8 +5,9 @@ using System.Linq;
 
 /// <summary>
 /// The test's own database: queries are answered by the rules a test adds (the first rule whose
-/// text is found in the query answers), documents' values come from a table of values, and every
-/// command is recorded with its parameters.
+/// text is found in the query answers; a failing query answers null, as the real connection
+/// does), documents' values come from a table of values, and every command is recorded with its
+/// parameters.
 /// </summary>
 internal class FakeDatabase : IDatabaseConnection
 {
@@ -41,6 +42,11 @@ internal class FakeDatabase : IDatabaseConnection
         Answer(queryPart, Table(new[] { "VALUE" }, values.Select(v => new[] { v }).ToArray()));
     }
 
+    internal void Fail(string queryPart)
+    {
+        answers.Add(new KeyValuePair<string, DataTable>(queryPart, null));
+    }
+
     internal void SetDocument(long docUid, string field, string value)
     {
         DocumentValues[docUid + "|" + field] = value;
@@ -57,7 +63,7 @@ internal class FakeDatabase : IDatabaseConnection
         {
             if (query.IndexOf(answer.Key, StringComparison.OrdinalIgnoreCase) >= 0)
             {
-                return answer.Value.Copy();
+                return answer.Value?.Copy();
             }
         }
         return new DataTable();
@@ -84,7 +90,7 @@ internal class FakeDatabase : IDatabaseConnection
     public string GetValue(string query)
     {
         DataTable table = GetDataTable(query);
-        return table.Rows.Count > 0 && table.Columns.Count > 0 ? Convert.ToString(table.Rows[0][0]) : "";
+        return table != null && table.Rows.Count > 0 && table.Columns.Count > 0 ? Convert.ToString(table.Rows[0][0]) : "";
     }
 
     public string GetValue(string query, IDictionary<string, object> parameters)

@@ -120,6 +120,18 @@ public class ItemMasterTests
         Assert.Equal("Unable to determine descendants.", errMsg);
         Assert.Contains("EXEC GetAllDescendants 7, 3", db.Queries);
         Assert.Empty(modified);
+
+        // A comparison query that fails counts as a failure, and what the others found stays.
+        // GetModelDocQuery's field lists name ItemMasterFieldToExport, which Mono cannot load, so
+        // the check's step for one query is called as GetModifiedItems calls it.
+        MethodInfo addModifiedDocs = typeof(MW_ERP_Integration.DataChecker.Logic).GetMethod("AddModifiedDocs", BindingFlags.NonPublic | BindingFlags.Static);
+        db.Answer("IN (8,7)", 8L);
+        db.Fail("IN (9,7)");
+        object[] arguments = { "SELECT E.MODEL_UNIQUE_ID FROM MW_ERP_ITEM_MASTER WHERE E.MODEL_UNIQUE_ID IN (8,7)", modified };
+        Assert.True((bool)addModifiedDocs.Invoke(null, arguments));
+        arguments[0] = "SELECT E.MODEL_UNIQUE_ID FROM MW_ERP_ITEM_MASTER WHERE E.MODEL_UNIQUE_ID IN (9,7)";
+        Assert.False((bool)addModifiedDocs.Invoke(null, arguments));
+        Assert.Equal(new List<long> { 8 }, arguments[1]);
     }
 
     [Fact]

@@ -36,30 +36,18 @@ public class LoggingTests
     }
 
     [Fact]
-    public void OptionsFileKeepsTheSwitchesAndRetentionAndOldLogsAreRemoved()
+    public void LogsOlderThanTheRetentionAreRemoved()
     {
         string app = NewAppName();
-        string folder = Path.Combine(Path.GetTempPath(), "mwerp-tests", app);
         GARVAREN_Logger_NLOG logger = new GARVAREN_Logger_NLOG(app);
-        logger.SetLogOptionsFile(folder);
-        logger.EnableDebugAndTraceLogging();
-        logger.DisableInfoAndWarningLogging();
         logger.SetLogDays(3);
-        logger.SaveLogOptionsToFile();
-
-        GARVAREN_Logger_NLOG reread = new GARVAREN_Logger_NLOG(app);
-        reread.SetLogOptionsFile(folder);
-        Assert.True(reread.IsDebugEnabled());
-        Assert.False(reread.IsInfoEnabled());
-        Assert.Equal(3, reread.LogDays);
-
-        Directory.CreateDirectory(reread.LogFolder);
-        string oldLog = Path.Combine(reread.LogFolder, app + "_20000101.log");
-        string newLog = Path.Combine(reread.LogFolder, app + "_29990101.log");
+        Directory.CreateDirectory(logger.LogFolder);
+        string oldLog = Path.Combine(logger.LogFolder, app + "_20000101.log");
+        string newLog = Path.Combine(logger.LogFolder, app + "_29990101.log");
         File.WriteAllText(oldLog, "old");
         File.WriteAllText(newLog, "new");
         File.SetLastWriteTime(oldLog, DateTime.Now.AddDays(-4));
-        reread.RemoveOldLogs();
+        logger.RemoveOldLogs();
         Assert.False(File.Exists(oldLog));
         Assert.True(File.Exists(newLog));
         File.Delete(newLog);

@@ -116,16 +116,12 @@ namespace GARVAREN.Common.Logging
 		}
 
 		/// <summary>
-		/// Names the folder of the options file and applies the options already saved there.
+		/// Names the folder of the options file and applies the options saved there.
 		/// </summary>
 		public void SetLogOptionsFile(string folder)
 		{
 			optionsFile = Path.Combine(folder, AsmName + "_" + OptionsFileName);
-			if (!File.Exists(optionsFile))
-			{
-				return;
-			}
-			try
+			if (File.Exists(optionsFile))
 			{
 				XElement options = XElement.Load(optionsFile);
 				debugAndTrace = (bool)options.Element("DebugAndTrace");
@@ -133,25 +129,12 @@ namespace GARVAREN.Common.Logging
 				errorAndFatal = (bool)options.Element("ErrorAndFatal");
 				LogDays = (int)options.Element("LogDays");
 			}
-			catch (Exception ex)
-			{
-				WriteError(ex, "Unable to read log options " + optionsFile);
-			}
 		}
 
 		public void SaveLogOptionsToFile()
 		{
-			if (string.IsNullOrEmpty(optionsFile))
-			{
-				WriteError("No log options file is set; call SetLogOptionsFile first.");
-				return;
-			}
-			Directory.CreateDirectory(Path.GetDirectoryName(optionsFile));
-			new XElement("LogOptions",
-				new XElement("DebugAndTrace", debugAndTrace),
-				new XElement("InfoAndWarning", infoAndWarning),
-				new XElement("ErrorAndFatal", errorAndFatal),
-				new XElement("LogDays", LogDays)).Save(optionsFile);
+			new XElement("LogOptions", new XElement("DebugAndTrace", debugAndTrace), new XElement("InfoAndWarning", infoAndWarning),
+				new XElement("ErrorAndFatal", errorAndFatal), new XElement("LogDays", LogDays)).Save(optionsFile);
 		}
 
 		private static string Where(string className, string methodName, string methodParams)
@@ -225,42 +208,25 @@ namespace GARVAREN.Common.Logging
 
 		/// <summary>
 		/// Zips this application's logs, and with includeDbworks the host's logs in the DBWorks
-		/// folder beside them, into one archive in the temp folder; returns its full name, or ""
-		/// when it could not be made.
+		/// folder beside them, into one archive in the temp folder; returns its full name.
 		/// </summary>
 		public string ZipLogs(string applicationName, bool includeDbworks)
 		{
 			string zipFile = Path.Combine(Path.GetTempPath(), applicationName + "_Logs_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".zip");
-			try
+			string dbworks = Path.Combine(Path.GetDirectoryName(LogFolder), "DBWorks");
+			factory.Flush();
+			using (ZipArchive zip = ZipFile.Open(zipFile, ZipArchiveMode.Create))
 			{
-				factory.Flush();
-				using (ZipArchive zip = ZipFile.Open(zipFile, ZipArchiveMode.Create))
+				foreach (string file in Directory.GetFiles(LogFolder, applicationName + "_*.log"))
 				{
-					AddToZip(zip, LogFolder, applicationName + "_*.log", "");
-					if (includeDbworks)
-					{
-						AddToZip(zip, Path.Combine(Path.GetDirectoryName(LogFolder), "DBWorks"), "*.*", "DBWorks/");
-					}
+					zip.CreateEntryFromFile(file, Path.GetFileName(file));
+				}
+				foreach (string file in includeDbworks && Directory.Exists(dbworks) ? Directory.GetFiles(dbworks) : new string[0])
+				{
+					zip.CreateEntryFromFile(file, "DBWorks/" + Path.GetFileName(file));
 				}
 			}
-			catch (Exception ex)
-			{
-				WriteError(ex, "Unable to zip the logs to " + zipFile);
-				return "";
-			}
 			return zipFile;
-		}
-
-		private static void AddToZip(ZipArchive zip, string folder, string pattern, string entryPrefix)
-		{
-			if (!Directory.Exists(folder))
-			{
-				return;
-			}
-			foreach (string file in Directory.GetFiles(folder, pattern))
-			{
-				zip.CreateEntryFromFile(file, entryPrefix + Path.GetFileName(file));
-			}
 		}
 	}
 }
