@@ -93,7 +93,7 @@ public class AdminTests
     }
 
     [Fact]
-    public void AUserWhoUsesGroupRightsGetsTheGroupsAndSavesThem()
+    public void AUserWhoUsesGroupRightsGetsTheGroupsAndKeepsItsOwn()
     {
         FakeDatabase db = TestHost.Setup();
         db.Answer("FROM DBWORKS_USERS AS U LEFT JOIN DBWARM AS G ON G.GROUP_ID = U.GROUP_ID WHERE U.USER_ID = @id", UserRow("Y", "0", "1"));
@@ -105,14 +105,17 @@ public class AdminTests
         Assert.True(rights.AllowPushItemMaster && rights.AllowPushBom && rights.AllowNoSynchFlag);
         Assert.False(rights.ThisChanged);
 
-        rights.AllowPushBom = false;
+        // Unticking "Use Group Rights" gives the user's own rights back; Apply saves them.
+        rights.UseGroupRights = false;
         Assert.True(rights.ThisChanged);
+        Assert.False(rights.AllowPushItemMaster || rights.AllowPushBom || rights.AllowNoSynchFlag);
+        rights.AllowPushBom = true;
         Assert.True(rights.SaveRights());
         Assert.False(rights.ThisChanged);
         Assert.Equal("UPDATE DBWORKS_USERS SET MW_ERP_PUSH_ITEM_MASTER = @r0, MW_ERP_PUSH_BOM = @r1, MW_ERP_IM_LEGACY_FLAG = @r2, MW_ERP_SYNCH_FLAG = @r3, "
             + "MW_ERP_SYNCH_PREV_REV_FLAG = @r4, MW_ERP_NO_SYNCH_FLAG = @r5, MW_ERP_USE_GROUP_RIGHTS = @useGroup WHERE USER_ID = @id", db.Commands.Single());
         IDictionary<string, object> saved = db.Parameters.Last();
-        Assert.Equal(new object[] { "7", true, false, true, true, true, true, true }, new[] { "@id", "@r0", "@r1", "@r2", "@r3", "@r4", "@r5", "@useGroup" }.Select(k => saved[k]));
+        Assert.Equal(new object[] { "7", false, true, false, false, false, false, false }, new[] { "@id", "@r0", "@r1", "@r2", "@r3", "@r4", "@r5", "@useGroup" }.Select(k => saved[k]));
     }
 
     [Fact]

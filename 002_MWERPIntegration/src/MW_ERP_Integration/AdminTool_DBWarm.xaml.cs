@@ -449,9 +449,9 @@ namespace MW_ERP_Integration
                 
 
 
-                // Group rights override the user's own rights in this window. When they are in
-                // use, every individual checkbox is disabled, but it still shows the user's stored
-                // value.
+                // Group rights override the user's own rights. When they are in use, every
+                // individual checkbox is disabled and shows the group's rights; the user's own are
+                // kept in SelectedUser and shown again when group rights are unticked.
                 if (!SelectedUser.UseGroupRights)
                 {
                     checkUserUseGroup.IsChecked = false;
@@ -1089,14 +1089,8 @@ namespace MW_ERP_Integration
                 PossiblyEnableApplyButton();
                 SelectedUserChanged();
 
-                // While group rights are in use, every individual right is greyed out. The user's
-                // own values are kept in SelectedUser and still saved.
-                checkUserIM.IsEnabled = false;
-                checkUserBOM.IsEnabled = false;
-                checkUserLegacyIM.IsEnabled = false;
-                checkUserSynched.IsEnabled = false;
-                checkUserSynchedPreviously.IsEnabled = false;
-                checkUserNotSynched.IsEnabled = false;
+                // The checkboxes now show the group's rights, greyed out.
+                UpdateUserRightsBySelectedUser();
                 SharedCode.Log.TraceEnd(this.GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
         }
@@ -1109,25 +1103,8 @@ namespace MW_ERP_Integration
                 PossiblyEnableApplyButton();
                 SelectedUserChanged();
 
-                // Unticking group rights re-enables the individual rights. The sync flags follow
-                // the legacy checkbox as it is currently shown, because it already reflects
-                // SelectedUser.
-                checkUserIM.IsEnabled = true;
-                checkUserBOM.IsEnabled = true;
-                checkUserLegacyIM.IsEnabled = true;
-
-                if (checkUserLegacyIM.IsChecked == true)
-                {
-                    checkUserSynched.IsEnabled = true;
-                    checkUserSynchedPreviously.IsEnabled = true;
-                    checkUserNotSynched.IsEnabled = true;
-                }
-                else
-                {
-                    checkUserSynched.IsEnabled = false;
-                    checkUserSynchedPreviously.IsEnabled = false;
-                    checkUserNotSynched.IsEnabled = false;
-                }
+                // The checkboxes show the user's own rights again, enabled as they allow.
+                UpdateUserRightsBySelectedUser();
                 SharedCode.Log.TraceEnd(this.GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
             }
         }

@@ -9,9 +9,10 @@ namespace MW_ERP_Integration
     /// <summary>
     /// One DBWarm group's or user's ERP rights: pushing item-master and BOM data, and setting the
     /// item-master flag by hand (legacy data) to each of its three values. The constructor loads them
-    /// from the columns that DBWarmSettings names; a user who uses group rights is given the group's,
-    /// so the Allow properties are always the rights that apply. Every setter marks the entry
-    /// changed, and SaveRights writes it back.
+    /// from the columns that DBWarmSettings names; a user keeps its own rights and its group's beside
+    /// them, and while it uses group rights the Allow getters answer the group's, so they are always
+    /// the rights that apply. Every setter changes the entry's own rights and marks it changed, and
+    /// SaveRights writes them back.
     /// </summary>
     internal class DBWarmRights
     {
@@ -28,6 +29,7 @@ namespace MW_ERP_Integration
         private bool _allowSynchPrevRevFlag = false;
         private bool _allowNoSynchFlag = false;
         private bool _useGroupRights = false;
+        private bool[] _groupRights = new bool[6];
 
         internal RightTypes MyType { get; }
 
@@ -49,37 +51,37 @@ namespace MW_ERP_Integration
 
         internal bool AllowPushItemMaster
         {
-            get { return _allowPushItemMaster; }
+            get { return _useGroupRights ? _groupRights[0] : _allowPushItemMaster; }
             set { _allowPushItemMaster = value; ThisChanged = true; }
         }
 
         internal bool AllowPushBom
         {
-            get { return _allowPushBom; }
+            get { return _useGroupRights ? _groupRights[1] : _allowPushBom; }
             set { _allowPushBom = value; ThisChanged = true; }
         }
 
         internal bool AllowItemMasterLegacyFlag
         {
-            get { return _allowItemMasterLegacyFlag; }
+            get { return _useGroupRights ? _groupRights[2] : _allowItemMasterLegacyFlag; }
             set { _allowItemMasterLegacyFlag = value; ThisChanged = true; }
         }
 
         internal bool AllowSynchFlag
         {
-            get { return _allowSynchFlag; }
+            get { return _useGroupRights ? _groupRights[3] : _allowSynchFlag; }
             set { _allowSynchFlag = value; ThisChanged = true; }
         }
 
         internal bool AllowSynchPrevRevFlag
         {
-            get { return _allowSynchPrevRevFlag; }
+            get { return _useGroupRights ? _groupRights[4] : _allowSynchPrevRevFlag; }
             set { _allowSynchPrevRevFlag = value; ThisChanged = true; }
         }
 
         internal bool AllowNoSynchFlag
         {
-            get { return _allowNoSynchFlag; }
+            get { return _useGroupRights ? _groupRights[5] : _allowNoSynchFlag; }
             set { _allowNoSynchFlag = value; ThisChanged = true; }
         }
 
@@ -103,7 +105,8 @@ namespace MW_ERP_Integration
 
         /// <summary>
         /// A group is read from its DBWARM row. A user is read from its DBWORKS_USERS row joined to
-        /// its group's DBWARM row; when the user uses group rights, the group's columns are taken.
+        /// its group's DBWARM row; the user's columns give its own rights, the group's columns the
+        /// group rights beside them.
         /// A missing row, or a NULL column, leaves the right off.
         /// </summary>
         private void LoadRights()
@@ -139,7 +142,11 @@ namespace MW_ERP_Integration
                 {
                     MyGroup = row["GROUP_ID"] == DBNull.Value ? "" : row["GROUP_ID"].ToString();
                     _useGroupRights = ReadBool(row, "USE_GROUP_RIGHTS");
-                    prefix = _useGroupRights ? "G_" : "U_";
+                    prefix = "U_";
+                    for (int i = 0; i < rightFields.Length; i++)
+                    {
+                        _groupRights[i] = ReadBool(row, "G_" + rightFields[i]);
+                    }
                 }
                 _allowPushItemMaster = ReadBool(row, prefix + rightFields[0]);
                 _allowPushBom = ReadBool(row, prefix + rightFields[1]);
@@ -171,7 +178,7 @@ namespace MW_ERP_Integration
 
         /// <summary>
         /// Writes the six rights (and, for a user, the use-group-rights switch) to this entry's row.
-        /// A user who uses group rights stores the values it holds, which are the group's as loaded.
+        /// A user's own rights are written, whether or not it uses group rights.
         /// </summary>
         internal bool SaveRights()
         {
