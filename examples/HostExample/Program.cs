@@ -24,12 +24,21 @@ internal static class Program
             return 1;
         }
         ParameterInfo[] parameters = entry.GetParameters();
-        object[] values = parameters.Select((p, i) => Convert.ChangeType(i + 1 < args.Length ? args[i + 1] : "", p.ParameterType.IsByRef ? p.ParameterType.GetElementType() : p.ParameterType)).ToArray();
         try
         {
+            object[] values = parameters.Select((p, i) => Convert.ChangeType(i + 1 < args.Length ? args[i + 1] : "", p.ParameterType.IsByRef ? p.ParameterType.GetElementType() : p.ParameterType)).ToArray();
             object result = entry.Invoke(addIn, values);
             Console.WriteLine(args[0] + " returned " + (result ?? "(void)"));
+            foreach (ParameterInfo p in parameters.Where(q => q.ParameterType.IsByRef))
+            {
+                Console.WriteLine(p.Name + " = " + values[p.Position]);
+            }
             return 0;
+        }
+        catch (FormatException)
+        {
+            Console.WriteLine("Usage: HostExample " + args[0] + string.Concat(parameters.Select(p => " <" + p.Name + ">")));
+            return 1;
         }
         catch (TargetInvocationException ex)
         {
