@@ -82,6 +82,25 @@ public class ItemMasterTests
     }
 
     [Fact]
+    public void CompletingAnItemMasterPushStampsTheRowsTheErpTookAndLogsTheEvent()
+    {
+        FakeDatabase db = ItemMasterHost.Setup("");
+
+        Assert.True(ApplicationShared.UpdateDaldeRio(DBTablesAndFields.TableItemMaster, 5, false));
+
+        // The DOCUMENT and REVISIONS updates take only the rows of process 5 that the ERP took.
+        string[] commands = db.Commands.Select(OneLine).ToArray();
+        Assert.Equal(5, commands.Length);
+        Assert.All(commands.Take(4), c => Assert.Contains("PROCESS_ID = 5 AND PUSHED_TO_ERP = 1", c));
+        Assert.StartsWith("UPDATE DOCUMENT SET MW_ERP_IM_REV = REVISION, MW_ERP_IM_BY = 'tester'", commands[0]);
+        Assert.StartsWith("UPDATE DOCUMENT SET MW_ERP_IM_REV = 'NEW', MW_ERP_IM_BY = 'tester'", commands[1]);
+        Assert.StartsWith("UPDATE REVISIONS SET MW_ERP_IM_BY = 'tester', MW_ERP_IM_DATE = GETDATE() FROM DOCUMENT WHERE DOCUMENT.UNIQUE_ID = REVISIONS.DOCUMENT_UNIQUE_ID AND DOCUMENT.REVISION = REVISIONS.REVISION", commands[3]);
+        Assert.StartsWith("INSERT INTO MW_ERP_EVENT_LOG", commands[4]);
+        Assert.EndsWith("FROM MW_ERP_ITEM_MASTER AS I INNER JOIN DOCUMENT AS D ON D.UNIQUE_ID = I.MODEL_UNIQUE_ID WHERE I.PUSHED_TO_ERP = 1 AND I.PROCESS_ID = 5", commands[4]);
+        Assert.Contains("'tester', I. COMPLETED, 1, 'PUSHED ITEM MASTER INFORMATION', I.PROCESS_ID", commands[4]);
+    }
+
+    [Fact]
     public void CadLinkRefusesThePushWhenItsConnectionTestFails()
     {
         ItemMasterHost.Setup("");
