@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.IO;
@@ -278,20 +277,6 @@ public class BomRulesTests
 
         ApplicationShared.GlobalSettings.BomOptions.LocalSharedPath = TestHost.LstDir;
         Assert.Equal(Path.Combine(TestHost.LstDir, "DBWBOM_STD_5.xlsx"), Logic.GetBomFilePath(5, new BomParameters("DBWBOM_STD.TXT")));
-    }
-
-    [Fact]
-    public void ComparisonTakesAPositionsFirstRowAndComparesTrimmedText()
-    {
-        TestHost.Setup();
-        DataTable current = FakeDatabase.Table(new[] { "BOM_POSITION", "ID", "QTY", "TOTAL_QTY" }, new object[] { "1", " P-1 ", "2", "" }, new object[] { "1", "P-9", "7", "" });
-        DataTable pushed = FakeDatabase.Table(new[] { "BOM_POSITION", "ID", "QTY" }, new object[] { "1", "P-1", "2 " });
-
-        Logic.CompareBoms(current, pushed, "BOM_POSITION", new List<string> { "ID", "QTY", "TOTAL_QTY" }, out DataTable modified, out DataTable added, out DataTable removed);
-
-        Assert.Empty(modified.Rows);
-        Assert.Empty(added.Rows);
-        Assert.Empty(removed.Rows);
     }
 
     [Fact]

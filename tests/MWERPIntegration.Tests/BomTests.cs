@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -137,10 +138,15 @@ public class BomTests
         db.SetDocument(5, "ID", "ASM-1");
         db.Answer("SELECT MAX(", 7L);
         db.Answer("= @processId", FakeDatabase.Table(new[] { "BOM_POSITION", "ID", "QTY", "TOTAL_QTY" },
-            new object[] { "1", "P-1", "2", "4" }, new object[] { "2", "P-2", "1", "2" }, new object[] { "4", "P-4", "5", "5" }));
-        DataTable current = StdRows(new[] { "1", "101", "P-1", "2", "4", "Bolt" }, new[] { "2", "102", "P-2", "3", "6", "Nut" }, new[] { "3", "103", "P-3", "1", "1", "Pin" });
+            new object[] { "1", "P-1", "2 ", "4" }, new object[] { "2", "P-2", "1", "2" }, new object[] { "4", "P-4", "5", "5" }));
+        // Bom.xlsx: its first sheet holds positions 1 (" P-1 ", then a second row of its own), 2
+        // and 3; a later sheet, first by name, holds position 9.
+        ApplicationShared.GlobalSettings.BomOptions.LocalSharedPath = TestHost.LstDir;
+        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Bom.xlsx"), Path.Combine(TestHost.LstDir, "DBWBOM_STD_5.xlsx"));
+        BackgroundWorker bw = new BackgroundWorker { WorkerReportsProgress = true };
+        string progress = "";
 
-        Assert.True(Logic.CompareWithPushedBom(5, new BomParameters("DBWBOM_STD.TXT"), current, out string errTitle, out string errMsg, out DataTable modified, out DataTable added, out DataTable removed));
+        Assert.True(Logic.CheckPreviousBOM(5, "DBWBOM_STD.TXT", out string errTitle, out string errMsg, out DataTable modified, out DataTable added, out DataTable removed, ref bw, ref progress), errMsg);
 
         Assert.Equal("ASM-1", db.Parameters[0]["@topLevelAsm"]);
         Assert.Equal(7L, db.Parameters[1]["@processId"]);

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
-using System.Data.OleDb;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using ExcelDataReader;
 using static SharedCode;
 
 namespace MW_ERP_Integration.BOM
@@ -266,9 +266,9 @@ namespace MW_ERP_Integration.BOM
         }
 
         /// <summary>
-        /// Reads the first sheet of the assembly's BOM file below its header row. Column n of the
-        /// sheet fills the template's column n under its table name; rows with no value are
-        /// skipped. Returns null with errMsg set when the file is missing, unreadable or narrower
+        /// Reads the first worksheet in workbook order of the assembly's BOM file below its header
+        /// row. Column n of the sheet fills the template's column n under its table name; rows with
+        /// no value are skipped. Returns null with errMsg set when the file is missing, unreadable or narrower
         /// than the template.
         /// </summary>
         internal static DataTable ReadBomFile(long docUid, BomParameters bp, out string errMsg)
@@ -284,29 +284,22 @@ namespace MW_ERP_Integration.BOM
             }
             else
             {
-                // The Excel version of the extended properties follows the template's format.
-                string excelVersion = "Excel 12.0 Xml";
-                if (bp.BomFormat.ToUpper() == "XLS")
-                {
-                    excelVersion = "Excel 8.0";
-                }
-                else if (bp.BomFormat.ToUpper() == "XLSM")
-                {
-                    excelVersion = "Excel 12.0 Macro";
-                }
-                string connStr = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + file + ";Extended Properties=\"" + excelVersion + ";HDR=YES;IMEX=1\"";
-
                 DataTable sheet = new DataTable();
                 try
                 {
-                    using (OleDbConnection conn = new OleDbConnection(connStr))
+                    // The reader starts on the first worksheet in workbook order; its first row
+                    // holds the headers.
+                    using (FileStream stream = File.Open(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                    using (IExcelDataReader reader = ExcelReaderFactory.CreateReader(stream))
                     {
-                        conn.Open();
-                        DataTable sheets = conn.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, null);
-                        string sheetName = sheets.Rows.Cast<DataRow>().Select(r => r["TABLE_NAME"].ToString()).First(n => n.TrimEnd('\'').EndsWith("$"));
-                        using (OleDbDataAdapter adapter = new OleDbDataAdapter("SELECT * FROM [" + sheetName + "]", conn))
+                        reader.Read();
+                        for (int i = 0; i < reader.FieldCount; i++)
                         {
-                            adapter.Fill(sheet);
+                            sheet.Columns.Add();
+                        }
+                        while (reader.Read())
+                        {
+                            sheet.Rows.Add(Enumerable.Range(0, reader.FieldCount).Select(reader.GetValue).ToArray());
                         }
                     }
                 }
