@@ -284,6 +284,10 @@ public class BomRulesTests
     {
         BomTests.SchemaDatabase db = BomTests.Setup(NoHost);
         db.Answer("SELECT PROCESS_ID FROM DBWBOM_STD WHERE COMPLETED IS NULL AND PROCESS_ID = 12", 12L);
+        db.Answer("SELECT TOP_LEVEL_ASSEMBLY FROM DBWBOM_STD WHERE PROCESS_ID = 12 AND PUSHED_TO_ERP = 1", "ASM-5");
+        db.Answer("SELECT TOP_LEVEL_ASSEMBLY FROM DBWBOM_STD WHERE PROCESS_ID = 13 AND PUSHED_TO_ERP = 1", "O'B-6");
+        db.Answer("SELECT UNIQUE_ID FROM DOCUMENT WHERE T = 'A' AND ID = 'ASM-5'", 5L);
+        db.Answer("SELECT UNIQUE_ID FROM DOCUMENT WHERE T = 'A' AND ID = 'O''B-6'", 6L);
         db.SetDocument(5, "STATE", "New");
         db.SetDocument(6, "REVISION", "O'B");
 
@@ -292,9 +296,13 @@ public class BomRulesTests
         Assert.True(Logic.IsMainTemplate("dbwbom_std.txt"));
         Assert.False(Logic.IsMainTemplate("DBWBOM_OTHER.TXT"));
 
-        Assert.True(ApplicationShared.UpdateBomFlag(5, "DBWBOM_STD"));
+        // The ERP took no row of process 11: no flag is set.
+        Assert.True(ApplicationShared.UpdateDaldeRio("DBWBOM_STD", 11, true));
+        Assert.Empty(db.Commands);
+
+        Assert.True(ApplicationShared.UpdateDaldeRio("DBWBOM_STD", 12, true));
         Assert.Equal(new[] { "UPDATE DOCUMENT SET MW_ERP_BOM_REV = 'NEW', MW_ERP_BOM_BY = 'tester', MW_ERP_BOM_DATE = GetDate(), MW_ERP_BOM_CONFIG_REV = CONFIGURATION_REVISION WHERE UNIQUE_ID = 5" }, db.Commands);
-        Assert.True(ApplicationShared.UpdateBomFlag(6, "DBWBOM_STD"));
+        Assert.True(ApplicationShared.UpdateDaldeRio("DBWBOM_STD", 13, true));
         Assert.StartsWith("UPDATE DOCUMENT SET MW_ERP_BOM_REV = REVISION,", db.Commands[1]);
         Assert.Equal("UPDATE REVISIONS SET MW_ERP_BOM_BY = 'tester', MW_ERP_BOM_DATE = GETDATE() WHERE DOCUMENT_UNIQUE_ID = 6 AND REVISION = 'O''B'", db.Commands[2]);
     }

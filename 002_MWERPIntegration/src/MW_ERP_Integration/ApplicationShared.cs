@@ -2113,13 +2113,13 @@ namespace MW_ERP_Integration
     }
 
     /// <summary>
-    /// Only item-master processes update the documents here. For a BOM process this always returns
-    /// false and changes nothing.
+    /// Updates the documents for what the ERP took in this process: the item master's documents,
+    /// or for a BOM process the top-level assembly's BOM flags.
     /// </summary>
     internal static bool UpdateDaldeRio(string tableName, long processId, bool isBom)
     {
       Log.TraceStart("MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString(), tableName + "|" + processId.ToString() + "|" + isBom.ToString());
-      bool flag = !isBom ? ApplicationShared.UpdateDaldeRioItemMaster(processId) : false;
+      bool flag = !isBom ? ApplicationShared.UpdateDaldeRioItemMaster(processId) : ApplicationShared.UpdateDaldeRioBom(tableName, processId);
       Log.TraceEnd("MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString(), tableName + "|" + processId.ToString() + "|" + isBom.ToString() + "|" + flag.ToString());
       return flag;
     }

@@ -12,7 +12,7 @@ namespace MW_ERP_Integration
 	/// Pushes one assembly's BOM, as written through a BOM template, to the ERP: it checks the
 	/// user's rights and the BOM rules, stages the BOM rows in the template's table under a new
 	/// process id, invokes the ERP integration, waits for it to finish, and then sets the BOM flags
-	/// (main template only) and logs the push.
+	/// for what the ERP took (main template only) and logs the push.
 	/// </summary>
 	internal partial class PushBomInfoWindow : Window
 	{
@@ -393,11 +393,12 @@ namespace MW_ERP_Integration
 
 			if (!cancelChecked)
 			{
-				// Only the main template's pushes set the BOM flags on the document and revision.
+				// Only the main template's pushes set the BOM flags on the document and revision, and
+				// only for rows the ERP took.
 				updateMwOk = true;
 				if (Logic.IsMainTemplate(BomParFile))
 				{
-					updateMwOk = ApplicationShared.UpdateBomFlag(DocUid, Bp.TableName);
+					updateMwOk = ApplicationShared.UpdateDaldeRio(Bp.TableName, ProcessId, true);
 				}
 
 				ApplicationShared.AddBOMEventToEventLog(DocUid, Bp.TableName, ProcessId);
