@@ -150,6 +150,19 @@ public class BomRulesTests
     }
 
     [Fact]
+    public void ComponentsNotInTheErpAreRefusedByUidOrIdUnlessAllowed()
+    {
+        BomTests.SchemaDatabase db = BomTests.Setup(NoHost, "<SqlFilterAllowedComponents>PURCHASED = 1</SqlFilterAllowedComponents>");
+        TestHost.WriteParFile("DBWBOM_STD.TXT", BomTests.StdTemplate);
+        db.Answer("FILTER PURCHASED = 1 ON 102", "1");
+        db.Answer("WHERE ID = 'P-4' AND MW_ERP_IM_REV IS NOT NULL", 4L);
+        DataTable rows = BomTests.StdRows(new[] { "2", "102", "P-2", "1", "", "" }, new[] { "3", "103", "P-3", "1", "", "" },
+            new[] { "4", "", "P-4", "1", "", "" }, new[] { "5", "", "P-5", "1", "", "" });
+
+        Assert.Equal(new[] { "P-3", "P-5" }, Logic.GetComponentsNotInErp(new BomParameters("DBWBOM_STD.TXT"), rows));
+    }
+
+    [Fact]
     public void ReExportRulesRefuseTheRevisionAlreadyPushed()
     {
         string noReExport = "<ReExportOptions><ReExportRevsOk>0</ReExportRevsOk><ReExportConfigRevsOk>0</ReExportConfigRevsOk></ReExportOptions>";

@@ -180,7 +180,7 @@ namespace MW_ERP_Integration
 
 		#region Gather the BOM
 		/// <summary>
-		/// Check the BOM rules and the template, and read the BOM file
+		/// Check the BOM rules and the template, read the BOM file and check its components
 		/// </summary>
 		private void BackgroundGatherBom_DoWork(object sender, DoWorkEventArgs e)
 		{
@@ -224,6 +224,18 @@ namespace MW_ERP_Integration
 				{
 					TopLevelAsm = DBConnection.GetDocumentValue(DocUid, Localizer.IdField);
 					TopLevelValues = Logic.GetTopLevelValues(DocUid);
+				}
+			}
+
+			if (!ShowMessage)
+			{
+				// Every component must be in the ERP before anything is staged.
+				List<string> notInErp = Logic.GetComponentsNotInErp(Bp, BomRows);
+				if (notInErp.Count > 0)
+				{
+					ShowMessage = true;
+					ShowMessageTitle = ApplicationShared.MyLocalizer.TranslateThis("Unable to Push BOM");
+					ShowMessageMessage = ApplicationShared.MyLocalizer.TranslateThis("Item Master information for these components must be pushed to the ERP first:") + " " + string.Join(", ", notInErp);
 				}
 			}
 

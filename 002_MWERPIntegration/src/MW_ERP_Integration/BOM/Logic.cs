@@ -341,6 +341,19 @@ namespace MW_ERP_Integration.BOM
         }
 
         /// <summary>
+        /// The IDs of the BOM rows whose item is not in the ERP. A row is asked about by its uid,
+        /// which lets the allowed components through, or by its ID where it has no uid.
+        /// </summary>
+        internal static List<string> GetComponentsNotInErp(BomParameters bp, DataTable rows)
+        {
+            string uidColumn = bp.Columns[bp.UidColNumber].ToUpper();
+            string idColumn = bp.Columns[bp.IdColNumber].ToUpper();
+            return rows.Rows.Cast<DataRow>()
+                .Where(r => long.TryParse(CellText(r, uidColumn), out long uid) ? !ApplicationShared.IsUidInErp(uid) : !ApplicationShared.IsIdInErp(CellText(r, idColumn)))
+                .Select(r => CellText(r, idColumn)).ToList();
+        }
+
+        /// <summary>
         /// The top-level assembly's custom fields that the administrator added, by their column in
         /// the BOM table, with the assembly's values.
         /// </summary>
