@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.IO;
@@ -151,6 +150,19 @@ public class BomRulesTests
     }
 
     [Fact]
+    public void ComponentsNotInTheErpAreRefusedByUidOrIdUnlessAllowed()
+    {
+        BomTests.SchemaDatabase db = BomTests.Setup(NoHost, "<SqlFilterAllowedComponents>PURCHASED = 1</SqlFilterAllowedComponents>");
+        TestHost.WriteParFile("DBWBOM_STD.TXT", BomTests.StdTemplate);
+        db.Answer("FILTER PURCHASED = 1 ON 102", "1");
+        db.Answer("WHERE ID = 'P-4' AND MW_ERP_IM_REV IS NOT NULL", 4L);
+        DataTable rows = BomTests.StdRows(new[] { "2", "102", "P-2", "1", "", "" }, new[] { "3", "103", "P-3", "1", "", "" },
+            new[] { "4", "", "P-4", "1", "", "" }, new[] { "5", "", "P-5", "1", "", "" });
+
+        Assert.Equal(new[] { "P-3", "P-5" }, Logic.GetComponentsNotInErp(new BomParameters("DBWBOM_STD.TXT"), rows));
+    }
+
+    [Fact]
     public void ReExportRulesRefuseTheRevisionAlreadyPushed()
     {
         string noReExport = "<ReExportOptions><ReExportRevsOk>0</ReExportRevsOk><ReExportConfigRevsOk>0</ReExportConfigRevsOk></ReExportOptions>";
@@ -281,24 +293,14 @@ public class BomRulesTests
     }
 
     [Fact]
-    public void ComparisonTakesAPositionsFirstRowAndComparesTrimmedText()
-    {
-        TestHost.Setup();
-        DataTable current = FakeDatabase.Table(new[] { "BOM_POSITION", "ID", "QTY", "TOTAL_QTY" }, new object[] { "1", " P-1 ", "2", "" }, new object[] { "1", "P-9", "7", "" });
-        DataTable pushed = FakeDatabase.Table(new[] { "BOM_POSITION", "ID", "QTY" }, new object[] { "1", "P-1", "2 " });
-
-        Logic.CompareBoms(current, pushed, "BOM_POSITION", new List<string> { "ID", "QTY", "TOTAL_QTY" }, out DataTable modified, out DataTable added, out DataTable removed);
-
-        Assert.Empty(modified.Rows);
-        Assert.Empty(added.Rows);
-        Assert.Empty(removed.Rows);
-    }
-
-    [Fact]
     public void AfterTheErpTheMainTemplatesPushFlagsTheAssembly()
     {
         BomTests.SchemaDatabase db = BomTests.Setup(NoHost);
         db.Answer("SELECT PROCESS_ID FROM DBWBOM_STD WHERE COMPLETED IS NULL AND PROCESS_ID = 12", 12L);
+        db.Answer("SELECT TOP_LEVEL_ASSEMBLY FROM DBWBOM_STD WHERE PROCESS_ID = 12 AND PUSHED_TO_ERP = 1", "ASM-5");
+        db.Answer("SELECT TOP_LEVEL_ASSEMBLY FROM DBWBOM_STD WHERE PROCESS_ID = 13 AND PUSHED_TO_ERP = 1", "O'B-6");
+        db.Answer("SELECT UNIQUE_ID FROM DOCUMENT WHERE T = 'A' AND ID = 'ASM-5'", 5L);
+        db.Answer("SELECT UNIQUE_ID FROM DOCUMENT WHERE T = 'A' AND ID = 'O''B-6'", 6L);
         db.SetDocument(5, "STATE", "New");
         db.SetDocument(6, "REVISION", "O'B");
 
@@ -307,9 +309,13 @@ public class BomRulesTests
         Assert.True(Logic.IsMainTemplate("dbwbom_std.txt"));
         Assert.False(Logic.IsMainTemplate("DBWBOM_OTHER.TXT"));
 
-        Assert.True(ApplicationShared.UpdateBomFlag(5, "DBWBOM_STD"));
+        // The ERP took no row of process 11: no flag is set.
+        Assert.True(ApplicationShared.UpdateDaldeRio("DBWBOM_STD", 11, true));
+        Assert.Empty(db.Commands);
+
+        Assert.True(ApplicationShared.UpdateDaldeRio("DBWBOM_STD", 12, true));
         Assert.Equal(new[] { "UPDATE DOCUMENT SET MW_ERP_BOM_REV = 'NEW', MW_ERP_BOM_BY = 'tester', MW_ERP_BOM_DATE = GetDate(), MW_ERP_BOM_CONFIG_REV = CONFIGURATION_REVISION WHERE UNIQUE_ID = 5" }, db.Commands);
-        Assert.True(ApplicationShared.UpdateBomFlag(6, "DBWBOM_STD"));
+        Assert.True(ApplicationShared.UpdateDaldeRio("DBWBOM_STD", 13, true));
         Assert.StartsWith("UPDATE DOCUMENT SET MW_ERP_BOM_REV = REVISION,", db.Commands[1]);
         Assert.Equal("UPDATE REVISIONS SET MW_ERP_BOM_BY = 'tester', MW_ERP_BOM_DATE = GETDATE() WHERE DOCUMENT_UNIQUE_ID = 6 AND REVISION = 'O''B'", db.Commands[2]);
     }

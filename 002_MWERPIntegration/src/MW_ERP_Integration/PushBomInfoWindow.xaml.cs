@@ -12,7 +12,7 @@ namespace MW_ERP_Integration
 	/// Pushes one assembly's BOM, as written through a BOM template, to the ERP: it checks the
 	/// user's rights and the BOM rules, stages the BOM rows in the template's table under a new
 	/// process id, invokes the ERP integration, waits for it to finish, and then sets the BOM flags
-	/// (main template only) and logs the push.
+	/// for what the ERP took (main template only) and logs the push.
 	/// </summary>
 	internal partial class PushBomInfoWindow : Window
 	{
@@ -180,7 +180,7 @@ namespace MW_ERP_Integration
 
 		#region Gather the BOM
 		/// <summary>
-		/// Check the BOM rules and the template, and read the BOM file
+		/// Check the BOM rules and the template, read the BOM file and check its components
 		/// </summary>
 		private void BackgroundGatherBom_DoWork(object sender, DoWorkEventArgs e)
 		{
@@ -224,6 +224,18 @@ namespace MW_ERP_Integration
 				{
 					TopLevelAsm = DBConnection.GetDocumentValue(DocUid, Localizer.IdField);
 					TopLevelValues = Logic.GetTopLevelValues(DocUid);
+				}
+			}
+
+			if (!ShowMessage)
+			{
+				// Every component must be in the ERP before anything is staged.
+				List<string> notInErp = Logic.GetComponentsNotInErp(Bp, BomRows);
+				if (notInErp.Count > 0)
+				{
+					ShowMessage = true;
+					ShowMessageTitle = ApplicationShared.MyLocalizer.TranslateThis("Unable to Push BOM");
+					ShowMessageMessage = ApplicationShared.MyLocalizer.TranslateThis("Item Master information for these components must be pushed to the ERP first:") + " " + string.Join(", ", notInErp);
 				}
 			}
 
@@ -393,11 +405,12 @@ namespace MW_ERP_Integration
 
 			if (!cancelChecked)
 			{
-				// Only the main template's pushes set the BOM flags on the document and revision.
+				// Only the main template's pushes set the BOM flags on the document and revision, and
+				// only for rows the ERP took.
 				updateMwOk = true;
 				if (Logic.IsMainTemplate(BomParFile))
 				{
-					updateMwOk = ApplicationShared.UpdateBomFlag(DocUid, Bp.TableName);
+					updateMwOk = ApplicationShared.UpdateDaldeRio(Bp.TableName, ProcessId, true);
 				}
 
 				ApplicationShared.AddBOMEventToEventLog(DocUid, Bp.TableName, ProcessId);
