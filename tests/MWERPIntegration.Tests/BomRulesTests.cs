@@ -288,6 +288,14 @@ public class BomRulesTests
         Assert.Null(modified);
         Assert.Empty(db.Queries);
 
+        // A failed query is an error, not a BOM whose every row is new.
+        db.Tables.Add("DBWBOM_STD");
+        db.Answer("SELECT MAX(", 7L);
+        db.Fail("= @processId");
+        Assert.False(Logic.CompareWithPushedBom(5, new BomParameters("DBWBOM_STD.TXT"), BomTests.StdRows(new[] { "1", "101", "P-1", "2", "", "" }), out errTitle, out errMsg, out modified, out _, out _));
+        Assert.Equal("Error querying database.  Please see the log for more details.", errMsg);
+        Assert.Null(modified);
+
         ApplicationShared.GlobalSettings.BomOptions.LocalSharedPath = TestHost.LstDir;
         Assert.Equal(Path.Combine(TestHost.LstDir, "DBWBOM_STD_5.xlsx"), Logic.GetBomFilePath(5, new BomParameters("DBWBOM_STD.TXT")));
     }

@@ -268,8 +268,8 @@ namespace MW_ERP_Integration.BOM
         /// <summary>
         /// Reads the first worksheet in workbook order of the assembly's BOM file below its header
         /// row. Column n of the sheet fills the template's column n under its table name; rows with
-        /// no value are skipped. Returns null with errMsg set when the file is missing, unreadable or narrower
-        /// than the template.
+        /// no value are skipped. Returns null with errMsg set when the file is missing, unreadable
+        /// or narrower than the template.
         /// </summary>
         internal static DataTable ReadBomFile(long docUid, BomParameters bp, out string errMsg)
         {
