@@ -339,11 +339,11 @@ public class BomRulesTests
         ApplicationShared.AddBOMEventToEventLog(5, "DBWBOM_STD", 12);
         Assert.Empty(db.Commands);
 
-        db.Answer("SELECT COMPLETED FROM DBWBOM_STD", "2026-12-13 10:00:00");
+        db.Answer("SELECT COMPLETED FROM DBWBOM_STD", "2026-12-13T10:00:00.000");
         ApplicationShared.AddBOMEventToEventLog(5, "DBWBOM_STD", 12);
         Assert.Equal(2, db.Commands.Count);
         Assert.Contains("(5, 'Released', 'B',", db.Commands[0]);
-        Assert.Contains("'tester', '2026-12-13 10:00:00'", db.Commands[0]);
+        Assert.Contains("'tester', '2026-12-13T10:00:00.000'", db.Commands[0]);
         Assert.Contains("2, 'PUSHED BOM INFORMATION', 12, 'DBWBOM_STD')", db.Commands[0]);
         Assert.Contains("'COMPONENT IN BOM (ASM-5)'", db.Commands[1]);
         Assert.Contains("WHERE B.PUSHED_TO_ERP = 1", db.Commands[1]);
