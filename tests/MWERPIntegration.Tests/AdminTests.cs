@@ -229,6 +229,24 @@ public class AdminTests
         Assert.False(nowComputed.IHaveChanges);
     }
 
+    [Fact]
+    public void LoadedFieldsShowDefaultsAndFormulasWithoutTheirOuterParentheses()
+    {
+        FakeDatabase db = TestHost.Setup();
+        db.Answer("INFORMATION_SCHEMA.COLUMNS AS C", FakeDatabase.Table(new[] { "COLUMN_NAME", "DATA_TYPE", "LENGTH" },
+            new object[] { "CREATED", "datetime", "" }, new object[] { "NOTE", "nvarchar", "20" }, new object[] { "TOTAL", "int", "" }));
+        db.Answer("COLUMN_NAME = 'CREATED'", "(getdate())");
+        db.Answer("COLUMN_NAME = 'NOTE'", "(N'abc')");
+        db.Answer("('DBO.MW_ERP_ITEM_MASTER') AND NAME = 'TOTAL'", "([A]+[B])");
+        CalculatedFieldsViewModel model = new CalculatedFieldsViewModel(CalculatedFieldsViewModel.tableType.itemMaster);
+
+        model.LoadFields();
+
+        Assert.Equal(new[] { "getdate()", "abc", "" }, model.Fields.Select(f => f.UniversalValue));
+        Assert.Equal("[A]+[B]", model.Fields[2].CalculatedValue);
+        Assert.Equal(CalculatedFieldType.Computed, model.Fields[2].FType);
+    }
+
     /// <summary>
     /// Fails the commands that contain FailOn, so a save can stop part way.
     /// </summary>

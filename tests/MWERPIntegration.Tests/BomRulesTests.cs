@@ -240,6 +240,7 @@ public class BomRulesTests
         Assert.Equal("BOM parameter file does not exist", new BomParameters("DBWBOM_NONE.TXT").BomFileError);
         Assert.Equal("Necessary Field Misssing from BOM: UNIQUE_ID", Error("COLUMNS", "BOM_POSITION A", "QTY B"));
         Assert.Equal("The BOM Format must be an Excel format (xls, xlsx or xlsm).", Error(new[] { "OPTIONS", "FORMAT CSV" }.Concat(required).Concat(new[] { "QTY D" }).ToArray()));
+        Assert.Equal("The BOM Format must be an Excel format (xls, xlsx or xlsm).", Error(required.Concat(new[] { "QTY D", "OPTIONS", "FORMAT CSV" }).ToArray()));
         Assert.Equal("The BOM cannot contain empty columns.", Error(required.Concat(new[] { "QTY E" }).ToArray()));
         Assert.Equal("Unable to create the Excel BOM. BOM option to hide headers is not allowed.", Error(new[] { "OPTIONS", "HIDE_COLUMN_HEADERS" }.Concat(required).Concat(new[] { "QTY D" }).ToArray()));
         Assert.Equal("Unable to read BOM parameter file", Error(required.Concat(new[] { "QTY D", "NOTES D" }).ToArray()));

@@ -903,7 +903,7 @@ namespace MW_ERP_Integration
             gridMain.Opacity = 1.0;
 
             btnOk.IsDefault = true;
-            btnCancel.IsDefault = true;
+            btnCancel.IsCancel = true;
             SharedCode.Log.TraceEnd(this.GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
         }
 
@@ -911,13 +911,14 @@ namespace MW_ERP_Integration
         {
             SharedCode.Log.TraceStart(this.GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
             // Fading keeps the main grid visible but disabled behind a message or prompt. It also
-            // removes the default button role from OK and Cancel so Enter reaches the overlay.
+            // removes the default role from OK and the cancel role from Cancel so Enter and Esc
+            // reach the overlay.
             gridMain.IsEnabled = false;
             gridMain.Visibility = System.Windows.Visibility.Visible;
             gridMain.Opacity = 0.5;
 
             btnOk.IsDefault = false;
-            btnCancel.IsDefault = false;
+            btnCancel.IsCancel = false;
             SharedCode.Log.TraceEnd(this.GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
         }
 
@@ -930,7 +931,7 @@ namespace MW_ERP_Integration
             gridMain.Opacity = 1.0;
 
             btnOk.IsDefault = false;
-            btnCancel.IsDefault = false;
+            btnCancel.IsCancel = false;
         }
 
         //Begin

@@ -712,10 +712,10 @@ namespace MW_ERP_Integration
       {
         string convertedFieldName = field.GetConvertedFieldName();
         string fieldValue = "";
-        // For fields whose primary document is the model, the value is taken from the linked
-        // drawing first when one exists. An empty drawing value falls through to the model's own
-        // value below.
-        if (field.PrimaryDoc == PrimaryDocumentType.Model && linkedParentDrawing > 0L)
+        // For fields whose primary document is the drawing or parent, the value is taken from the
+        // linked drawing first when one exists. An empty drawing value falls through to the
+        // model's own value below.
+        if (field.PrimaryDoc == PrimaryDocumentType.Drawing_or_Parent && linkedParentDrawing > 0L)
         {
           if (field.Table.ToUpper() == Localizer.DocTable.ToUpper())
           {
@@ -729,7 +729,7 @@ namespace MW_ERP_Integration
               fieldValue = DBConnection.GetRevisionValue(linkedParentDrawing, drawingRev, field.Field);
           }
         }
-        // Reached when there is no drawing, the field is not model-primary, or the drawing gave an
+        // Reached when there is no drawing, the field is model-primary, or the drawing gave an
         // empty value.
         if (!(fieldValue != ""))
         {

@@ -193,8 +193,8 @@ namespace MW_ERP_Integration
 
     /// <summary>
     /// Defaults lose all outer parentheses, then a leading N' or ', then a trailing '. For example,
-    /// "(N'abc')" becomes "abc" and "((0))" becomes "0". Computed definitions lose one outer pair
-    /// only, so "([A]+[B])" becomes "[A]+[B]".
+    /// "(N'abc')" becomes "abc", "((0))" becomes "0" and "(getdate())" becomes "getdate()".
+    /// Computed definitions lose one outer pair only, so "([A]+[B])" becomes "[A]+[B]".
     /// </summary>
     private string TrimCalculatedValue(string value, bool isDefault)
     {
@@ -202,7 +202,8 @@ namespace MW_ERP_Integration
       if (isDefault)
       {
         string str1 = calculatedValue.TrimStart('(');
-        string str2 = str1.TrimEnd(')');
+        // As many closing parentheses go as opening ones went, so a call keeps its own "()".
+        string str2 = str1.Substring(0, Math.Max(str1.TrimEnd(')').Length, str1.Length - (calculatedValue.Length - str1.Length)));
         if (str2.StartsWith("N'"))
           str2 = str2.Substring(2);
         if (str2.StartsWith("'"))

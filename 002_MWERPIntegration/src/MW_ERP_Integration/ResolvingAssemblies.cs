@@ -53,7 +53,7 @@ namespace MW_ERP_Integration
         // therefore we omit it here, and rely on the calling routine to log the error
         private static System.Reflection.Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
-            var assemblyName = args.Name.Substring(0, args.Name.IndexOf(","));
+            var assemblyName = args.Name.Split(',')[0];
             bool doLogging = true;
             // Tracing while NLog itself is being resolved would need NLog loaded, raising this
             // event again and cycling, so logging is switched off for it alone.

@@ -225,7 +225,7 @@ namespace MW_ERP_Integration.BOM
                                             }
 
                                         }
-                                        else if (isColumnHeashing)
+                                        else if (isColumnHeashing && line.ToUpper() != "OPTIONS")
                                         {
                                             SharedCode.Log.WriteDebug("in columns");
                                             string[] columnLine = line.Split(' ');
@@ -259,9 +259,8 @@ namespace MW_ERP_Integration.BOM
                                             readColumns.Add(columnNumber, columnName);
                                         }
                                         // Section keywords are single words. This check runs after
-                                        // the current section has handled the line, so the keyword
-                                        // line is first seen by the section that was active before
-                                        // it.
+                                        // the current section has handled the line; the columns
+                                        // section passes over the OPTIONS keyword.
                                         if (line.IndexOf(" ")<0)
                                         {
                                             if (line.ToUpper() =="OPTIONS")
@@ -370,9 +369,7 @@ namespace MW_ERP_Integration.BOM
                             {
                                 bomPosColNumber = columnnumber;
                             }
-                            // The unit field is compared as given, without upper-casing, so it
-                            // matches only if that value is already upper case.
-                            if ((headercol.ToUpper() == "TOTAL_QTY") || (headercol.ToUpper() == "ITEM_COUNT") || (headercol.ToUpper() == "DOC_" + SharedCode.Localizer.UmField))
+                            if ((headercol.ToUpper() == "TOTAL_QTY") || (headercol.ToUpper() == "ITEM_COUNT") || (headercol.ToUpper() == "DOC_" + SharedCode.Localizer.UmField.ToUpper()))
                             {
                                 this.ExtraQtyColumns.Add(headercol.ToUpper());
                             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 
@@ -145,10 +146,8 @@ namespace GARVAREN.Common.Logging
 		{
 			ILogger log = null;
 
-			// GetCallingAssembly is read here, one frame below the public method, so it names this
-			// library's own assembly and not the add-in that called in, unless the JIT inlines
-			// these methods.
-			Assembly entryCallingAsm = Assembly.GetCallingAssembly();
+			// The first frame outside this class names the assembly of the add-in that called in.
+			Assembly entryCallingAsm = new StackTrace().GetFrames().Select(f => f.GetMethod()?.DeclaringType).FirstOrDefault(t => t != null && t != typeof(LoggingMediator))?.Assembly;
 			if (entryCallingAsm != null)
 			{
 				string asmName = entryCallingAsm.GetName().Name;
