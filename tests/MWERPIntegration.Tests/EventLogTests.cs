@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
 using MW_ERP_Integration.EventLogViewer;
 using Xunit;
@@ -20,9 +21,9 @@ public class EventLogTests
         }
     }
 
-    private static ExpandingDatabase Setup()
+    private static ExpandingDatabase Setup(params string[] settings)
     {
-        TestHost.Setup();
+        TestHost.Setup(settings);
         ExpandingDatabase db = new ExpandingDatabase();
         SharedCode.DBConnection = db;
         // The template file that BOM events name through their table DBWBOM_MAIN; UM is an extra column.
@@ -149,6 +150,20 @@ public class EventLogTests
         Assert.Contains("A.PROCESS_ID = 5 AND B.PROCESS_ID = 6 AND (", batch);
         Assert.Contains(" OR (A.DOC_UM <> B.DOC_UM OR (A.DOC_UM IS NULL AND B.DOC_UM IS NOT NULL) OR (A.DOC_UM IS NOT NULL AND B.DOC_UM IS NULL))", batch);
         Assert.EndsWith("SELECT BOM_POSITION AS [BOM__POSITION], ID, DESCRIPTION AS [CURRENT__DESCRIPTION (FOR REFERENCE ONLY)], QTY, DOC_UM AS [DOC__UM], NEW_ITEM AS [UNIQUE], MODIFIED_ITEM AS [DIFFERENCE] FROM #BOM ORDER BY BOM_POSITION", batch);
+    }
+
+    [Fact]
+    public void ComparedBomsAreCountedUnderTheTranslatedColumnNames()
+    {
+        ExpandingDatabase db = Setup("LANG=DE");
+        TestHost.WriteParFile(Path.Combine("IXTADOR ERP Integration", "GERMAN.MSG"), "UNIQUE=NEU", "DIFFERENCE=GEAENDERT");
+        db.Answer("WHERE B.PROCESS_ID = 5", FakeDatabase.Table(new[] { "BOM__POSITION", "NEU", "GEAENDERT" }, new object[] { "1", true, true }, new object[] { "2", true, false }));
+        db.Answer("WHERE EVENT_ID = 21", EventRow(5, "DBWBOM_MAIN", 42));
+        db.Answer("WHERE EVENT_ID = 22", EventRow(6, "DBWBOM_MAIN", 42));
+
+        Assert.True(BOMCompare.GetBomCompareTable(21, 22, out _, out int newItems, out int modifiedItems, out _));
+        Assert.Equal(2, newItems);
+        Assert.Equal(1, modifiedItems);
     }
 
     [Fact]

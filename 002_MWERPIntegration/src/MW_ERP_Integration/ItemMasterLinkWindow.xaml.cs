@@ -391,9 +391,17 @@ namespace MW_ERP_Integration
 		{
 			Log.TraceStart(this.GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
 
-			// Inserts only start if no cancel happened during gathering. Otherwise the window
-			// closes without touching the database.
-			if (userCanceled == false && BackgroundThread.CancellationPending == false)
+			// A failed walk is shown, and no insert starts from a partial list. Inserts only start
+			// if no cancel happened during gathering. Otherwise the window closes without touching
+			// the database.
+			if (e.Error != null)
+			{
+				Log.WriteError(e.Error, "Unable to gather the documents to process", this.GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ShowMessageTitle = ApplicationShared.MyLocalizer.TranslateThis("Unable to Insert Records");
+				ShowMessageMessage = ApplicationShared.MyLocalizer.TranslateThis("Unable to insert the records into the staging table.") + "  " + ApplicationShared.MyLocalizer.TranslateThis("Please see the log for more details.");
+				ShowEndMessage();
+			}
+			else if (userCanceled == false && BackgroundThread.CancellationPending == false)
 			{
 				Spinner.Visibility = Visibility.Hidden;
 				prgBar.Visibility = Visibility.Visible;
@@ -501,6 +509,13 @@ namespace MW_ERP_Integration
 				BackgroundThread.ReportProgress(count);
 
 				string sqlInsert = ItemMasterLogic.GetInsertStatement(ProcessId, UidsToProcess);
+
+				// A cancel before the insert leaves the staging table untouched, as in the legacy
+				// logic.
+				if (userCanceled || BackgroundThread.CancellationPending)
+				{
+					return;
+				}
 
 				// The base rows must exist before the update statements below run, because each
 				// update is built for the same ProcessId.
@@ -677,8 +692,15 @@ namespace MW_ERP_Integration
 
 			Log.WriteDebug("ShowMessage start of completed: " + ShowMessage.ToString(), this.GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
 
-			// ShowMessage covers both insert failures and an empty list. In either case the push
-			// is not called.
+			// An exception in the insert worker is shown as a failed insert. ShowMessage covers
+			// insert failures and an empty list. In either case the push is not called.
+			if (e.Error != null)
+			{
+				Log.WriteError(e.Error, "Unable to insert the records", this.GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ShowMessage = true;
+				ShowMessageTitle = ApplicationShared.MyLocalizer.TranslateThis("Unable to Insert Records");
+				ShowMessageMessage = ApplicationShared.MyLocalizer.TranslateThis("Unable to insert the records into the staging table.") + "  " + ApplicationShared.MyLocalizer.TranslateThis("Please see the log for more details.");
+			}
 			if (ShowMessage)
 			{
 				ShowEndMessage();

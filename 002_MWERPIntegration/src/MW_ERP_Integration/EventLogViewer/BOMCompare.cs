@@ -95,11 +95,9 @@ namespace MW_ERP_Integration.EventLogViewer
                 }
                 else
                 {
-                    // These filter on the localized column aliases from GetSelectQuery, so the
-                    // counts only work when "UNIQUE" and "DIFFERENCE" translate to names
-                    // DataTable.Select can parse.
-                    newItemCount = dt.Select("UNIQUE = 1").Length;
-                    modifiedItemCount = dt.Select("DIFFERENCE = 1").Length;
+                    // These filter on the localized column aliases from GetSelectQuery.
+                    newItemCount = dt.Select("[" + ApplicationShared.MyLocalizer.TranslateThis("UNIQUE").Replace("_","__") + "] = 1").Length;
+                    modifiedItemCount = dt.Select("[" + ApplicationShared.MyLocalizer.TranslateThis("DIFFERENCE").Replace("_","__") + "] = 1").Length;
                 }
             }
             return retVal;

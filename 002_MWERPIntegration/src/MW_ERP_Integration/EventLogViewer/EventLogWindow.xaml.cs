@@ -83,6 +83,14 @@ namespace MW_ERP_Integration.EventLogViewer
 
     private void BackgroundLoad_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
+      // A view model that could not be built is reported, and the window closes.
+      if (e.Error != null)
+      {
+        SharedCode.Log.WriteError(e.Error, "Unable to load the event log", "EventLogViewer", "BackgroundLoad_RunWorkerCompleted");
+        MessageBox.Show(e.Error.Message);
+        Close();
+        return;
+      }
       this.WindowTitle = ApplicationShared.MyLocalizer.TranslateThis("Events For") + " " + SharedCode.DBConnection.GetDocumentValue(this.Uid, SharedCode.Localizer.IdField) + " (" + SharedCode.DBConnection.GetDocumentValue(this.Uid, SharedCode.Localizer.Description) + ")";
       this.CloseText = ApplicationShared.MyLocalizer.TranslateThis("Close");
       this.viewer.ExportGrid += Viewer_ExportGrid;
@@ -201,6 +209,7 @@ namespace MW_ERP_Integration.EventLogViewer
         {
           FadeMainGrid();          
         }
+        ShowWaitGrid(ApplicationShared.MyLocalizer.TranslateThis("Exporting Grid"), ApplicationShared.MyLocalizer.TranslateThis("Please wait..."));
         BackgroundExport.RunWorkerAsync();
       }
       else
