@@ -150,9 +150,9 @@ namespace MW_ERP_Integration {
             gridMain.IsEnabled = true;
             gridMain.Visibility = Visibility.Visible;
             gridMain.Opacity = 1;
-            // btnCancel is set as a default button along with btnOk.
+            // Enter is OK and Esc is Cancel.
             btnOk.IsDefault = true;
-            btnCancel.IsDefault = true;
+            btnCancel.IsCancel = true;
             Log.TraceEnd(this.GetType().FullName, MethodBase.GetCurrentMethod().ToString());
         }
         private void FadeMainGrid() {
@@ -161,7 +161,7 @@ namespace MW_ERP_Integration {
             gridMain.Visibility = Visibility.Visible;
             gridMain.Opacity = 0.5;
             btnOk.IsDefault = false;
-            btnCancel.IsDefault = false;
+            btnCancel.IsCancel = false;
             Log.TraceEnd(this.GetType().FullName, MethodBase.GetCurrentMethod().ToString());
         }
         private void HideMainGrid() {
@@ -169,7 +169,7 @@ namespace MW_ERP_Integration {
             gridMain.Visibility = Visibility.Hidden;
             gridMain.Opacity = 1;
             btnOk.IsDefault = false;
-            btnCancel.IsDefault = false;
+            btnCancel.IsCancel = false;
         }
         private void HideBeginGrid() {
             gridBegin.IsEnabled = false;
@@ -349,10 +349,8 @@ namespace MW_ERP_Integration {
         }
         private void SetVCImage(Image im, ref string fullFile) {
             Log.TraceStart(this.GetType().FullName, MethodBase.GetCurrentMethod().ToString());
-            // The caller's field is cleared before the dialog opens. If the user cancels or picks
-            // a file outside the folder, the pending value for this icon becomes empty, and the
-            // next save leaves the stored setting unchanged.
-            fullFile = "";
+            // If the user cancels or picks a file outside the folder, the pending value for this
+            // icon stays as it was, as does its preview.
 
             string schemaDir;
             schemaDir = MyMwPdmApi.GetOption("SCHEMA_DIR");
@@ -369,8 +367,9 @@ namespace MW_ERP_Integration {
 
                 // The file must be inside the SCHEMA_DIR\IMG folder, and the comparison ignores
                 // case. For example, with initDir "C:\Schema\IMG", the file "c:\schema\img\ok.png"
-                // is accepted, but "C:\Other\ok.png" is refused with a message.
-                if (file.ToUpper().IndexOf(initDir.ToUpper()) == 0) {
+                // is accepted, but "C:\Other\ok.png" or "C:\Schema\IMG2\ok.png" is refused with
+                // a message.
+                if (file.ToUpper().IndexOf((initDir + Path.DirectorySeparatorChar).ToUpper()) == 0) {
                     SetThisVCImage(im, file);
                     VC_Changed = true;
                     fullFile = file;

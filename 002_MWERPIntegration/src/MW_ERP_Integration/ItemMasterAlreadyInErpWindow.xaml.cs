@@ -65,6 +65,14 @@ namespace MW_ERP_Integration
             {
                 SharedCode.MyMwPdmApi.RefreshBrowser();
             }
+            // An exception in the worker is logged and shown; the window does not close as done.
+            if (e.Error != null)
+            {
+                SharedCode.Log.WriteError(e.Error, "Unable to set the flag", GetType().FullName, "BackgroundLoad_Completed");
+                Errors = true;
+                EndTitle = ApplicationShared.MyLocalizer.TranslateThis("ERROR");
+                EndMsg = e.Error.Message;
+            }
             if (Errors)
             {
                 HideBeginGrid();

@@ -562,12 +562,13 @@ namespace MW_ERP_Integration
                     if (bParse)
                     {
                         // Capped at 8000. For example, nvarchar(200) gives nvarchar(200), and text
-                        // with length 2147483647 gives VARCHAR(8000).
+                        // with length 2147483647 gives VARCHAR(8000). A max column reports -1 and
+                        // stays a max column.
                         if (iVal > 8000)
                         {
                             iVal = 8000;
                         }
-                        sOutput = sType + "(" + iVal.ToString() + ")";
+                        sOutput = sType + "(" + (iVal == -1 ? "MAX" : iVal.ToString()) + ")";
                     }
                     else
                     {
@@ -698,9 +699,11 @@ namespace MW_ERP_Integration
             string sMaxLength = SharedCode.DBConnection.GetValue(sSql);
 
             // A non-empty length marks a character column. Int32.Parse throws on non-numeric text.
+            // A max column reports -1, the mark of a length not yet read, so it is taken as
+            // unlimited.
             if (!String.IsNullOrEmpty(sMaxLength) && !String.IsNullOrWhiteSpace(sMaxLength))
             {
-                _defaultMaxLength = Int32.Parse(sMaxLength);
+                _defaultMaxLength = sMaxLength == "-1" ? Int32.MaxValue : Int32.Parse(sMaxLength);
                 _maxLenEnabled = true;
                 _maxLenTooltip = _defaultMaxLength.ToString();
             }

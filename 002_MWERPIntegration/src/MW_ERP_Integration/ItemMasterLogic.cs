@@ -1070,7 +1070,7 @@ namespace MW_ERP_Integration
                 {
                     checkForChildren = false;
                 }
-                else if (initialCheck != "")
+                else if (initialCheck != "" && !UidsToProcess.Contains(uid))
                 {
                     UidsToProcess.Add(uid);
                 }

@@ -249,6 +249,14 @@ namespace MW_ERP_Integration
 		{
 			Log.TraceStart(this.GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
 
+			// An exception while gathering is shown, and nothing is staged.
+			if (e.Error != null)
+			{
+				Log.WriteError(e.Error, "Unable to gather the BOM", this.GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ShowMessage = true;
+				ShowMessageTitle = ApplicationShared.MyLocalizer.TranslateThis("Unable to Read BOM");
+				ShowMessageMessage = e.Error.Message;
+			}
 			if (ShowMessage)
 			{
 				ShowEndMessage();
@@ -337,6 +345,14 @@ namespace MW_ERP_Integration
 		{
 			Log.TraceStart(this.GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
 
+			// An exception while staging is shown as a failed insert, and the push is not called.
+			if (e.Error != null)
+			{
+				Log.WriteError(e.Error, "Unable to insert the records", this.GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
+				ShowMessage = true;
+				ShowMessageTitle = ApplicationShared.MyLocalizer.TranslateThis("Unable to Insert Records");
+				ShowMessageMessage = ApplicationShared.MyLocalizer.TranslateThis("Unable to insert the records into the staging table.") + "  " + ApplicationShared.MyLocalizer.TranslateThis("Please see the log for more details.");
+			}
 			if (ShowMessage)
 			{
 				ShowEndMessage();

@@ -127,6 +127,13 @@ namespace MW_ERP_Integration.BOM
             }
             else
             {
+                // An exception in the check is logged and its message shown.
+                if (e.Error != null)
+                {
+                    SharedCode.Log.WriteError(e.Error, "Unable to check the BOM", GetType().FullName, "BackgroundThread_RunWorkerCompleted");
+                    errTitle = ApplicationShared.MyLocalizer.TranslateThis("ERROR");
+                    errMsg = e.Error.Message;
+                }
                 ShowMessageGrid(errTitle, errMsg);
             }
         }

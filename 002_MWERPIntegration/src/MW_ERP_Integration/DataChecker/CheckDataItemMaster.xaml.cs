@@ -46,6 +46,12 @@ namespace MW_ERP_Integration.DataChecker
             }
             else
             {
+                // An exception in the check is logged and its message shown.
+                if (e.Error != null)
+                {
+                    SharedCode.Log.WriteError(e.Error, "Unable to check item master data", GetType().FullName, "BackgroundLoad_RunWorkerCompleted");
+                    ErrorMessage = e.Error.Message;
+                }
                 string title = ApplicationShared.MyLocalizer.TranslateThis("ERROR");
                 HideLoadGrid();
                 ShowMessageGrid(title, ErrorMessage);

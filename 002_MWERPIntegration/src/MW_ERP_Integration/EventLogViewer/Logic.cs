@@ -31,7 +31,8 @@ namespace MW_ERP_Integration.EventLogViewer
             using (SaveFileDialog saveFile = new SaveFileDialog())
             {
                 saveFile.Filter = "CSV (*.csv)|*.csv";
-                saveFile.InitialDirectory = Environment.SpecialFolder.MyComputer.ToString();
+                // My Computer has no file-system path; the dialog takes its shell name.
+                saveFile.InitialDirectory = "::{20D04FE0-3AEA-1069-A2D8-08002B30309D}";
                 DialogResult answer = saveFile.ShowDialog();
                 if (answer == DialogResult.OK)
                 {

@@ -74,8 +74,7 @@ namespace Dalderio.Addin.Integration
 
 
         /// <summary>
-        /// Cuts at the last dot, so "a.b.txt" gives "a.b"; a name with no dot yields "" rather than
-        /// the name itself.
+        /// Cuts at the last dot, so "a.b.txt" gives "a.b"; a name with no dot is given back whole.
         /// </summary>
         internal String GetFileNameNoExt(String fileName)
         {
@@ -83,7 +82,7 @@ namespace Dalderio.Addin.Integration
                 System.Reflection.MethodBase.GetCurrentMethod().ToString(),
                 fileName);
 
-            string ret = "";
+            string ret = fileName;
             int i = fileName.LastIndexOf(".");
             if (i >= 0)
             {
@@ -164,14 +163,14 @@ namespace Dalderio.Addin.Integration
 
             String ret = "";
 
-            // DateTime.Now is read separately for each part, so a call that crosses a second or
-            // midnight boundary can mix values from two instants.
-            String myYear = DateTime.Now.Year.ToString();
-            String myMonth = DateTime.Now.Month.ToString();
-            String myDay = DateTime.Now.Day.ToString();
-            String myHour = DateTime.Now.Hour.ToString();
-            String myMinute = DateTime.Now.Minute.ToString();
-            String mySecond = DateTime.Now.Second.ToString();
+            // DateTime.Now is read once, so every part comes from the same instant.
+            DateTime now = DateTime.Now;
+            String myYear = now.Year.ToString();
+            String myMonth = now.Month.ToString();
+            String myDay = now.Day.ToString();
+            String myHour = now.Hour.ToString();
+            String myMinute = now.Minute.ToString();
+            String mySecond = now.Second.ToString();
 
             // Each part except the year is left-padded to two digits so the stamp has a fixed
             // width.
@@ -573,11 +572,10 @@ namespace Dalderio.Addin.Integration
                         // resulting exception is handled by the catch below.
                         foreach (string subkeyName in parentkey.GetSubKeyNames())
                         {
-                            // A subkey that cannot be opened returns null and likewise ends the
-                            // whole search through the catch.
+                            // A subkey that cannot be opened returns null and is passed over.
                             using (Microsoft.Win32.RegistryKey apps = parentkey.OpenSubKey(subkeyName))
                             {
-                                var aValue = apps.GetValue("DisplayName");
+                                var aValue = apps?.GetValue("DisplayName");
                                 if (aValue != null)
                                 {
                                     String checkValue = aValue.ToString();
