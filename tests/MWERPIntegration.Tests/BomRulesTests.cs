@@ -332,7 +332,7 @@ public class BomRulesTests
     [Fact]
     public void ThePushEventIsLoggedOnlyOnceTheErpCompletedIt()
     {
-        BomTests.SchemaDatabase db = BomTests.Setup(NoHost);
+        BomTests.SchemaDatabase db = BomTests.Setup(new[] { "LOOKUP.NAME_DOCUMENT_TABLE=DOCS" });
         db.SetDocument(5, "ID", "ASM-5");
         db.SetDocument(5, "STATE", "Released");
         db.SetDocument(5, "REVISION", "B");
@@ -348,5 +348,6 @@ public class BomRulesTests
         Assert.Contains("2, 'PUSHED BOM INFORMATION', 12, 'DBWBOM_STD')", db.Commands[0]);
         Assert.Contains("'COMPONENT IN BOM (ASM-5)'", db.Commands[1]);
         Assert.Contains("WHERE B.PUSHED_TO_ERP = 1", db.Commands[1]);
+        Assert.Contains("INNER JOIN DOCS AS D", db.Commands[1]);
     }
 }

@@ -153,9 +153,9 @@ public class EventLogTests
     }
 
     [Fact]
-    public void ComparedBomsAreCountedUnderTheTranslatedColumnNames()
+    public void ComparedBomsAreCountedUnderTheTranslatedAndLocalizedColumnNames()
     {
-        ExpandingDatabase db = Setup("LANG=DE");
+        ExpandingDatabase db = Setup("LANG=DE", "LOOKUP.NAME_FIELD_DESCRIPTION=BESCHREIBUNG");
         TestHost.WriteParFile(Path.Combine("IXTADOR ERP Integration", "GERMAN.MSG"), "UNIQUE=NEU", "DIFFERENCE=GEAENDERT");
         db.Answer("WHERE B.PROCESS_ID = 5", FakeDatabase.Table(new[] { "BOM__POSITION", "NEU", "GEAENDERT" }, new object[] { "1", true, true }, new object[] { "2", true, false }));
         db.Answer("WHERE EVENT_ID = 21", EventRow(5, "DBWBOM_MAIN", 42));
@@ -164,6 +164,7 @@ public class EventLogTests
         Assert.True(BOMCompare.GetBomCompareTable(21, 22, out _, out int newItems, out int modifiedItems, out _));
         Assert.Equal(2, newItems);
         Assert.Equal(1, modifiedItems);
+        Assert.Contains("ID VARCHAR(300), BESCHREIBUNG VARCHAR(300), QTY", db.Queries.Single(q => q.Contains("WHERE B.PROCESS_ID = 5")));
     }
 
     [Fact]

@@ -73,7 +73,7 @@ public class ItemMasterTests
         string insert = ItemMasterLogic.GetInsertStatement(processId, uids);
 
         Assert.Equal(new List<long> { 10, 11 }, uids);
-        Assert.Contains("SELECT UNIQUE_ID FROM DOCUMENT WHERE UNIQUE_ID = 10 AND ((STATE IN ('RELEASED')) AND (T IN ('A', 'P', 'G')) AND (NOT REVISION = MW_ERP_IM_REV))", db.Queries);
+        Assert.Contains("SELECT UNIQUE_ID FROM DOCUMENT WHERE UNIQUE_ID = 10 AND ((STATE IN ('RELEASED')) AND (T IN ('A', 'P', 'G')) AND (MW_ERP_IM_REV IS NULL OR NOT REVISION = MW_ERP_IM_REV))", db.Queries);
         Assert.Contains(db.Queries, q => q.EndsWith("WHERE PARENT_UNIQUE_ID = 12"));
         Assert.Equal(5, processId);
         Assert.Contains("SELECT '5', ID, UNIQUE_ID, '0', '0'", insert);

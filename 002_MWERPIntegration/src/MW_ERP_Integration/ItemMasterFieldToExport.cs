@@ -581,6 +581,13 @@ namespace MW_ERP_Integration
                     sOutput = "VARCHAR(100)";
                 }
 
+                else if (sType.ToUpper() == "DECIMAL" || sType.ToUpper() == "NUMERIC")
+                {
+                    // Precision and scale are kept, so the fractions are not rounded away.
+                    sOutput = sType + "(" + SharedCode.DBConnection.GetValue("SELECT CONCAT(NUMERIC_PRECISION, ',', NUMERIC_SCALE) FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = @table AND COLUMN_NAME = @column",
+                        new Dictionary<string, object> { { "@table", Table }, { "@column", Field } }) + ")";
+                }
+
                 else
                 {
                     // Other types, such as int, are returned without a length.

@@ -547,9 +547,9 @@ namespace MW_ERP_Integration
         }
 
         /// <summary>
-        /// When re-exporting the same revision is not allowed, a document passes only if its
-        /// revision differs from the revision last stored for it in the item master. This is a
-        /// column-to-column comparison, not a literal.
+        /// When re-exporting the same revision is not allowed, a document passes only if it has no
+        /// stored revision yet, or its revision differs from the revision last stored for it in the
+        /// item master. This is a column-to-column comparison, not a literal.
         /// </summary>
         private static string ReExportRevFilter
         {
@@ -562,7 +562,7 @@ namespace MW_ERP_Integration
 
                     if (!masterConds.ReExportSameRevOk)
                     {
-                        _reExportRevFilter = "NOT " + Localizer.RevField + " = " + DBTablesAndFields.FieldDocumentItemMasterRev;
+                        _reExportRevFilter = DBTablesAndFields.FieldDocumentItemMasterRev + " IS NULL OR NOT " + Localizer.RevField + " = " + DBTablesAndFields.FieldDocumentItemMasterRev;
                     }
                 }
                 return _reExportRevFilter;
@@ -586,7 +586,7 @@ namespace MW_ERP_Integration
 
                         if (!masterConds.ReExportSameConfigRevOk)
                         {
-                            _reExportConfigRevFilter = "NOT " + Localizer.ConfigRevField + " = " + DBTablesAndFields.FieldDocumentItemMasterConfigRev;
+                            _reExportConfigRevFilter = DBTablesAndFields.FieldDocumentItemMasterConfigRev + " IS NULL OR NOT " + Localizer.ConfigRevField + " = " + DBTablesAndFields.FieldDocumentItemMasterConfigRev;
                         }
                     }
                 }

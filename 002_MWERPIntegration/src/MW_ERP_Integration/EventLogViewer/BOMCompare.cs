@@ -164,13 +164,12 @@ namespace MW_ERP_Integration.EventLogViewer
             string strSql = "";
             if (sbExtras.ToString() == "")
             {
-                // The DESCRIPTION column name is fixed here, while the insert and select use the
-                // localized description name.
-                strSql = "CREATE TABLE " + tempTableName + " (BOM_POSITION VARCHAR(300), ID VARCHAR(300), DESCRIPTION VARCHAR(300), QTY VARCHAR(300), NEW_ITEM BIT, MODIFIED_ITEM BIT)";
+                // The description column takes the localized name that the insert and select use.
+                strSql = "CREATE TABLE " + tempTableName + " (BOM_POSITION VARCHAR(300), ID VARCHAR(300), " + SharedCode.Localizer.Description + " VARCHAR(300), QTY VARCHAR(300), NEW_ITEM BIT, MODIFIED_ITEM BIT)";
             }
             else
             {
-                strSql = "CREATE TABLE " + tempTableName + " (BOM_POSITION VARCHAR(300), ID VARCHAR(300), DESCRIPTION VARCHAR(300), QTY VARCHAR(300), " +
+                strSql = "CREATE TABLE " + tempTableName + " (BOM_POSITION VARCHAR(300), ID VARCHAR(300), " + SharedCode.Localizer.Description + " VARCHAR(300), QTY VARCHAR(300), " +
                     sbExtras.ToString() + ", NEW_ITEM BIT, MODIFIED_ITEM BIT)";
             }
 
