@@ -237,7 +237,6 @@ public class RevisionScheme
 		{
 			LoadSimpleRevScheme();
 		}
-		return;
 	}
 
 	private void LoadSimpleRevScheme()
@@ -290,7 +289,6 @@ public class RevisionScheme
 			_firstRev = SimpleRevList[0];
 		}
 		SharedCode.Log.TraceEnd(GetType().FullName, MethodBase.GetCurrentMethod().ToString());
-		return;
 	}
 
 	private void LoadAdvancedRevScheme()
@@ -475,7 +473,6 @@ public class RevisionScheme
 			SharedCode.Log.WriteDebug("Very First Rev: " + FirstRev, GetType().FullName, MethodBase.GetCurrentMethod().ToString());
 		}
 		SharedCode.Log.TraceEnd(GetType().FullName, MethodBase.GetCurrentMethod().ToString());
-		return;
 	}
 
 	public bool IsPreRelease(string rev)

@@ -24,8 +24,8 @@ namespace GARVAREN.Common.Logging
 		/// Keys are upper-cased assembly names, so lookups are case-insensitive as long as every
 		/// access upper-cases the same way.
 		/// </summary>
-		private Dictionary<string, ILogger> _loggerList = new Dictionary<string, ILogger>();
-		public Dictionary<string, ILogger> Loggers { get { return _loggerList; } }
+		private Dictionary<string, ILogger> _loggers = new Dictionary<string, ILogger>();
+		public Dictionary<string, ILogger> Loggers { get { return _loggers; } }
 
 		public LoggingMediator()
 		{
