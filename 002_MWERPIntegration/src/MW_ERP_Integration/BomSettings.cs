@@ -838,8 +838,8 @@ namespace MW_ERP_Integration
                 if (MyXml != null)
                 {
                     //Loop through all the top elements
-                    IEnumerable<XElement> StateElements = MyXml.Elements();
-                    foreach (XElement Element in StateElements)
+                    IEnumerable<XElement> TopElements = MyXml.Elements();
+                    foreach (XElement Element in TopElements)
                     {
                         // Element names are matched exactly and are case-sensitive. Unknown
                         // elements are skipped without error, and a setting that is missing keeps
@@ -851,8 +851,8 @@ namespace MW_ERP_Integration
                             case "StateOptions":
                                 {
                                     //Loop through all the StateOptions
-                                    IEnumerable<XElement> d = Element.Elements();
-                                    foreach (XElement StateOption in d)
+                                    IEnumerable<XElement> StateOptions = Element.Elements();
+                                    foreach (XElement StateOption in StateOptions)
                                     {
                                         switch (StateOption.Name.ToString())
                                         {
@@ -914,8 +914,8 @@ namespace MW_ERP_Integration
                             case "BomOptions":
                                 {
                                     //Loop through all the BomOptions
-                                    IEnumerable<XElement> d = Element.Elements();
-                                    foreach (XElement BomOption in d)
+                                    IEnumerable<XElement> BomOptions = Element.Elements();
+                                    foreach (XElement BomOption in BomOptions)
                                     {
                                         switch (BomOption.Name.ToString())
                                         {
@@ -1447,7 +1447,6 @@ namespace MW_ERP_Integration
 
             //Return value
             bool functionReturnValue = false;
-            functionReturnValue = false;
             // A non-empty NewOnlyWhen limits new documents, so all states count as allowed only
             // when New is allowed with no condition attached.
             if (AllowNewDocs && AllowNewOnlyWhen == "" && AllowCheckedInDocs && AllowBeingModifiedDocs && AllowReleasedDocs && AllowObsoleteDocs)
@@ -1472,7 +1471,6 @@ namespace MW_ERP_Integration
 
             //Return value
             bool functionReturnValue = false;
-            functionReturnValue = false;
             // This returns true only when every make/buy and BOM type flag is set. Clearing any
             // one flag makes it false.
             if (AllowMakeDocs && AllowBuyDocs && AllowNoBomDocs && AllowBomDocs && AllowBomNoExpandDocs && AllowBomGroupDocs)
@@ -1497,7 +1495,6 @@ namespace MW_ERP_Integration
 
             //Return value
             bool functionReturnValue = false;
-            functionReturnValue = false;
             // Turning on a specific revision list restricts revisions by definition, so this
             // returns false whatever the other flags say.
             if (AllowSpecificRevs == false)
@@ -1534,7 +1531,6 @@ namespace MW_ERP_Integration
 
             //Return value
             bool functionReturnValue = false;
-            functionReturnValue = false;
             // This mirrors AllRevsAllowed, using the configuration revision flags.
             if (AllowConfigSpecificReleaseRevs == false)
             {
