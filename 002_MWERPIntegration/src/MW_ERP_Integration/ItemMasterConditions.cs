@@ -200,8 +200,8 @@ namespace MW_ERP_Integration
                         case "ReExportOptions":
                             foreach(var rto in xelem.Elements())
                             {
-                                string rivN = rto.Name.ToString();
-                                switch (rivN)
+                                string rtoN = rto.Name.ToString();
+                                switch (rtoN)
                                 {
                                     case "ReExportRevsOk":
                                         _reExportSameRevOk = General_Library.StringMeansTrue(rto.Value);
@@ -216,8 +216,8 @@ namespace MW_ERP_Integration
                         case "StateOptions":
                             foreach (var sos in xelem.Elements())
                             {
-                                string elemN2 = sos.Name.ToString();
-                                switch (elemN2)
+                                string sosN = sos.Name.ToString();
+                                switch (sosN)
                                 {
                                     case "NewOk":
                                         _allowNewDocs = General_Library.StringMeansTrue(sos.Value);

@@ -203,8 +203,8 @@ namespace MW_ERP_Integration
                 }
             }
 
-            // Re-export, brother configurations and tree walking apply only to the Individual
-            // export type. For every other type these controls are disabled and their rows shrunk
+            // Re-export, brother configurations and tree walking apply only to the MainTool
+            // conditions type. For every other type these controls are disabled and their rows shrunk
             // to zero height. Their stored values are still written by SaveSettingsInternally.
             if (MyConditions.MyType != ItemMasterConditions.ItemMasterConditionsType.MainTool)
             {

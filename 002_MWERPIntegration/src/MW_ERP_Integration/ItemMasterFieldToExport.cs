@@ -453,12 +453,12 @@ namespace MW_ERP_Integration
                         // Other numbers leave the current value. Non-numeric text throws.
                         switch (iPrimaryDocType)
                         {
-                            case 0:
+                            case (int)PrimaryDocumentType.Drawing_or_Parent:
                                 _primaryDoc = PrimaryDocumentType.Drawing_or_Parent;
                                 _primaryDocDesc = "Drawing/Parent";
                                 break;
 
-                            case 1:
+                            case (int)PrimaryDocumentType.Model:
                                 _primaryDoc = PrimaryDocumentType.Model;
                                 _primaryDocDesc = "Model";
                                 break;
@@ -491,8 +491,8 @@ namespace MW_ERP_Integration
                         bool bConvert = int.TryParse(sMaxLength, out iMaxLength);
                         if (bConvert && iMaxLength > 0 && _maxLenEnabled)
                         {
-                            bool bHigh = iMaxLength <= _defaultMaxLength;
-                            if (bHigh)
+                            bool bWithinLimit = iMaxLength <= _defaultMaxLength;
+                            if (bWithinLimit)
                             {
                                 MaxLength = iMaxLength;
                                 if (MaxLength < _defaultMaxLength)
