@@ -699,8 +699,8 @@ namespace MW_ERP_Integration
             List<string> temp = SharedCode.DBConnection.GetAllValues(sql);
             foreach (string s in temp)
             {
-                DBWarmRights t = new DBWarmRights(DBWarmRights.RightTypes.Group, s);
-                AllGroups.Add(t);
+                DBWarmRights rights = new DBWarmRights(DBWarmRights.RightTypes.Group, s);
+                AllGroups.Add(rights);
             }
             SharedCode.Log.TraceEnd(this.GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
         }
@@ -714,8 +714,8 @@ namespace MW_ERP_Integration
             List<string> temp = SharedCode.DBConnection.GetAllValues(sql);
             foreach (string s in temp)
             {
-                DBWarmRights t = new DBWarmRights(DBWarmRights.RightTypes.User, s);
-                AllUsers.Add(t);
+                DBWarmRights rights = new DBWarmRights(DBWarmRights.RightTypes.User, s);
+                AllUsers.Add(rights);
             }
             SharedCode.Log.TraceEnd(this.GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
         }
@@ -724,19 +724,19 @@ namespace MW_ERP_Integration
         {
             SharedCode.Log.TraceStart(this.GetType().FullName, System.Reflection.MethodBase.GetCurrentMethod().ToString());
 
-            foreach (DBWarmRights s in AllGroups)
+            foreach (DBWarmRights rights in AllGroups)
             {
-                GroupRightsLabel lbl = new GroupRightsLabel(s);
+                GroupRightsLabel lbl = new GroupRightsLabel(rights);
                 // The Tag holds the id, while the label keeps a reference to the rights object.
                 // That reference is what the selection handlers read.
-                lbl.Tag = s.MyId;
+                lbl.Tag = rights.MyId;
                 lstGroups.Items.Add(lbl);
             }
 
-            foreach (DBWarmRights s in AllUsers)
+            foreach (DBWarmRights rights in AllUsers)
             {
-                GroupRightsLabel lbl = new GroupRightsLabel(s);
-                lbl.Tag = s.MyId;
+                GroupRightsLabel lbl = new GroupRightsLabel(rights);
+                lbl.Tag = rights.MyId;
                 lstUsers.Items.Add(lbl);
             }
 
