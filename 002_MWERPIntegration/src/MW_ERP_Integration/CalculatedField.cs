@@ -28,7 +28,7 @@ namespace MW_ERP_Integration
     {
       if (this.PropertyChanged == null)
         return;
-      this.PropertyChanged((object) this, new PropertyChangedEventArgs(propName));
+      this.PropertyChanged(this, new PropertyChangedEventArgs(propName));
     }
 
     public string Name
@@ -93,7 +93,7 @@ namespace MW_ERP_Integration
       EventHandler<EventArgs> fieldTypeChanged = this.FieldTypeChanged;
       if (fieldTypeChanged == null)
         return;
-      fieldTypeChanged((object) this, EventArgs.Empty);
+      fieldTypeChanged(this, EventArgs.Empty);
     }
 
     /// <summary>
@@ -183,7 +183,7 @@ namespace MW_ERP_Integration
       EventHandler<EventArgs> iHaveChanged = this.IHaveChanged;
       if (iHaveChanged == null)
         return;
-      iHaveChanged((object) this, EventArgs.Empty);
+      iHaveChanged(this, EventArgs.Empty);
     }
 
     public event EventHandler<EventArgs> ConfirmDelete;
@@ -193,7 +193,7 @@ namespace MW_ERP_Integration
       EventHandler<EventArgs> confirmDelete = this.ConfirmDelete;
       if (confirmDelete == null)
         return;
-      confirmDelete((object) this, EventArgs.Empty);
+      confirmDelete(this, EventArgs.Empty);
     }
 
     /// <summary>

@@ -20,7 +20,7 @@ namespace MW_ERP_Integration
     /// </summary>
     private string tblName = DBTablesAndFields.TableItemMaster;
     private CalculatedFieldsViewModel.tableType TblType = CalculatedFieldsViewModel.tableType.itemMaster;
-    private CalculatedField selectedField = (CalculatedField) null;
+    private CalculatedField selectedField = null;
     private bool iHaveChanges = false;
     private System.Collections.ObjectModel.ObservableCollection<CalculatedField> fields;
     private RelayCommand cmdAddField;
@@ -41,7 +41,7 @@ namespace MW_ERP_Integration
     {
       if (this.PropertyChanged == null)
         return;
-      this.PropertyChanged((object) this, new PropertyChangedEventArgs(propName));
+      this.PropertyChanged(this, new PropertyChangedEventArgs(propName));
     }
 
     public System.Collections.ObjectModel.ObservableCollection<CalculatedField> Fields
@@ -85,7 +85,7 @@ namespace MW_ERP_Integration
       EventHandler<EventArgs> iHaveChanged = this.IHaveChanged;
       if (iHaveChanged == null)
         return;
-      iHaveChanged((object) this, EventArgs.Empty);
+      iHaveChanged(this, EventArgs.Empty);
     }
 
     public event EventHandler<EventArgs> ConfirmDelete;
@@ -95,7 +95,7 @@ namespace MW_ERP_Integration
       EventHandler<EventArgs> confirmDelete = this.ConfirmDelete;
       if (confirmDelete == null)
         return;
-      confirmDelete((object) this, EventArgs.Empty);
+      confirmDelete(this, EventArgs.Empty);
     }
 
     public event EventHandler<EventArgs> AddField;
@@ -105,7 +105,7 @@ namespace MW_ERP_Integration
       EventHandler<EventArgs> addField = this.AddField;
       if (addField == null)
         return;
-      addField((object) this, EventArgs.Empty);
+      addField(this, EventArgs.Empty);
     }
 
     public RelayCommand CmdAddField => this.cmdAddField ?? (this.cmdAddField = new RelayCommand(new Action(this.OnAddField)));
@@ -124,8 +124,8 @@ namespace MW_ERP_Integration
       string SQLText = "";
       if (this.TblType == CalculatedFieldsViewModel.tableType.itemMaster)
         SQLText = "SELECT C.COLUMN_NAME, C.DATA_TYPE, C.CHARACTER_MAXIMUM_LENGTH FROM INFORMATION_SCHEMA.COLUMNS AS C INNER JOIN INFORMATION_SCHEMA.COLUMNS AS V ON C.COLUMN_NAME = V.COLUMN_NAME WHERE C.TABLE_NAME LIKE '" + DBTablesAndFields.ViewItemMaster + "' AND V.TABLE_NAME = '" + DBTablesAndFields.ViewItemMaster + "' AND C.COLUMN_NAME NOT LIKE 'DOC[_]%' AND C.COLUMN_NAME NOT LIKE 'REV[_]%' AND C.COLUMN_NAME NOT IN ('" + DBTablesAndFields.FieldItemMasterPartNumber + "', '" + DBTablesAndFields.FieldItemMasterRowUid + "', '" + DBTablesAndFields.FieldItemMasterModelUid + "', '" + DBTablesAndFields.FieldItemMasterDrawingUid + "', '" + DBTablesAndFields.FieldItemMasterProcessId + "', '" + DBTablesAndFields.FieldItemMasterCompleted + "', '" + DBTablesAndFields.FieldItemMasterPushsedToErp + "', '" + DBTablesAndFields.FieldItemMasterPushsedToMW + "') ORDER BY C.COLUMN_NAME";
-      DataTable dataTable1 = SharedCode.DBConnection.GetDataTable(SQLText);
-      foreach (DataRow row in dataTable1.Rows)
+      DataTable dt = SharedCode.DBConnection.GetDataTable(SQLText);
+      foreach (DataRow row in dt.Rows)
       {
         string columnName = row[0].ToString();
         CalculatedField calculatedField = new CalculatedField(columnName);
@@ -133,13 +133,13 @@ namespace MW_ERP_Integration
         calculatedField.Length = row[2].ToString();
         // Column names go into SQL string literals, so embedded single quotes are doubled.
         string safeColumnName = columnName.Replace("'", "''");
-        string str1 = SharedCode.DBConnection.GetValue("SELECT CAST(COLUMN_DEFAULT AS VARCHAR(5000)) FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = '" + this.tblName + "' AND COLUMN_NAME = '" + safeColumnName + "'");
-        if (str1 != "")
+        string columnDefault = SharedCode.DBConnection.GetValue("SELECT CAST(COLUMN_DEFAULT AS VARCHAR(5000)) FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_NAME = '" + this.tblName + "' AND COLUMN_NAME = '" + safeColumnName + "'");
+        if (columnDefault != "")
         {
           calculatedField.FType = CalculatedFieldType.Regular;
-          string calculatedValue = this.TrimCalculatedValue(str1, true);
-          calculatedField.OriginalUniversalValue = calculatedValue;
-          calculatedField.UniversalValue = calculatedValue;
+          string defaultValue = this.TrimCalculatedValue(columnDefault, true);
+          calculatedField.OriginalUniversalValue = defaultValue;
+          calculatedField.UniversalValue = defaultValue;
         }
         string definition = SharedCode.DBConnection.GetValue("SELECT CAST(definition AS VARCHAR(5000)) FROM SYS.computed_columns WHERE OBJECT_ID = OBJECT_ID('DBO." + this.tblName + "') AND NAME = '" + safeColumnName + "'");
         // Checked after the default, so a computed definition overrides the Regular type set
@@ -149,10 +149,10 @@ namespace MW_ERP_Integration
           definition = this.TrimCalculatedValue(definition, false);
           calculatedField.FType = CalculatedFieldType.Computed;
           calculatedField.CalculatedValue = definition;
-          string str2 = SharedCode.DBConnection.GetValue("SELECT is_persisted FROM SYS.computed_columns WHERE OBJECT_ID = OBJECT_ID('DBO." + this.tblName + "') AND NAME = '" + safeColumnName + "'");
+          string isPersisted = SharedCode.DBConnection.GetValue("SELECT is_persisted FROM SYS.computed_columns WHERE OBJECT_ID = OBJECT_ID('DBO." + this.tblName + "') AND NAME = '" + safeColumnName + "'");
           // The flag may come back as a number, a boolean or a letter, depending on how the value
           // is turned into text.
-          if (str2.ToUpper() == "1" || str2.ToUpper() == "TRUE" || str2.ToUpper() == "T")
+          if (isPersisted.ToUpper() == "1" || isPersisted.ToUpper() == "TRUE" || isPersisted.ToUpper() == "T")
             calculatedField.Persisted = true;
         }
         this.Fields.Add(calculatedField);
@@ -171,7 +171,7 @@ namespace MW_ERP_Integration
       cf.ConfirmDelete += new EventHandler<EventArgs>(this.Cf_ConfirmDelete);
       // Replaces Fields with a new collection sorted by Name, which raises PropertyChanged. Code
       // holding the previous collection no longer sees later changes.
-      this.Fields = new System.Collections.ObjectModel.ObservableCollection<CalculatedField>(this.Fields.OrderBy<CalculatedField, string>((System.Func<CalculatedField, string>) (x => x.Name)));
+      this.Fields = new System.Collections.ObjectModel.ObservableCollection<CalculatedField>(this.Fields.OrderBy<CalculatedField, string>(x => x.Name));
     }
 
     internal void RemoveFieldFromCollection(CalculatedField cf)
@@ -201,16 +201,16 @@ namespace MW_ERP_Integration
       string calculatedValue = value;
       if (isDefault)
       {
-        string str1 = calculatedValue.TrimStart('(');
+        string withoutOpening = calculatedValue.TrimStart('(');
         // As many closing parentheses go as opening ones went, so a call keeps its own "()".
-        string str2 = str1.Substring(0, Math.Max(str1.TrimEnd(')').Length, str1.Length - (calculatedValue.Length - str1.Length)));
-        if (str2.StartsWith("N'"))
-          str2 = str2.Substring(2);
-        if (str2.StartsWith("'"))
-          str2 = str2.Substring(1);
-        if (str2.EndsWith("'"))
-          str2 = str2.Substring(0, str2.Length - 1);
-        calculatedValue = str2;
+        string trimmed = withoutOpening.Substring(0, Math.Max(withoutOpening.TrimEnd(')').Length, withoutOpening.Length - (calculatedValue.Length - withoutOpening.Length)));
+        if (trimmed.StartsWith("N'"))
+          trimmed = trimmed.Substring(2);
+        if (trimmed.StartsWith("'"))
+          trimmed = trimmed.Substring(1);
+        if (trimmed.EndsWith("'"))
+          trimmed = trimmed.Substring(0, trimmed.Length - 1);
+        calculatedValue = trimmed;
       }
       else
       {

@@ -91,21 +91,21 @@ namespace MW_ERP_Integration.EventLogViewer
         DBTablesAndFields.EventIdField, ApplicationShared.MyLocalizer.TranslateThis("EVENT_ID").Replace("_","__"), DBTablesAndFields.EventLogTableName, DBTablesAndFields.TableItemMaster,
         DBTablesAndFields.EventProcessId, DBTablesAndFields.FieldItemMasterProcessId,
         DBTablesAndFields.FieldItemMasterModelUid, DBTablesAndFields.EventDocUidField, DBTablesAndFields.EventDocUidField, Uid,
-        DBTablesAndFields.EventTypeField, 1,
+        DBTablesAndFields.EventTypeField, (int)EventTypes.ItemMaster,
         orderByClause));
       
       //BOM
       this.BOMRecords = SharedCode.DBConnection.GetDataTable(string.Format("SELECT {0}, {1} AS [{2}] FROM {3} WHERE {4} AND {5} = {6} ORDER BY {7}", columns, DBTablesAndFields.EventIdField
         ,ApplicationShared.MyLocalizer.TranslateThis("EVENT_ID").Replace("_", "__"),            
-        DBTablesAndFields.EventLogTableName, whereClause, DBTablesAndFields.EventTypeField, 2, orderByClause));
+        DBTablesAndFields.EventLogTableName, whereClause, DBTablesAndFields.EventTypeField, (int)EventTypes.BOM, orderByClause));
       
       //BOM Component
       this.BomComponentRecords = SharedCode.DBConnection.GetDataTable(string.Format("SELECT {0}, {1} AS [{2}] FROM {3} WHERE {4} AND {5} = {6} ORDER BY {7}", columns, DBTablesAndFields.EventIdField
         , ApplicationShared.MyLocalizer.TranslateThis("EVENT_ID").Replace("_", "__"),
-        DBTablesAndFields.EventLogTableName, whereClause, DBTablesAndFields.EventTypeField, 3, orderByClause));
+        DBTablesAndFields.EventLogTableName, whereClause, DBTablesAndFields.EventTypeField, (int)EventTypes.BomComponent, orderByClause));
 
       //FLAGS        
-      this.FlagRecords = SharedCode.DBConnection.GetDataTable(string.Format("SELECT {0} FROM {1} WHERE {2} AND {3} = {4} ORDER BY {5}", allColumns, DBTablesAndFields.EventLogTableName, whereClause, DBTablesAndFields.EventTypeField, 4, orderByClause));
+      this.FlagRecords = SharedCode.DBConnection.GetDataTable(string.Format("SELECT {0} FROM {1} WHERE {2} AND {3} = {4} ORDER BY {5}", allColumns, DBTablesAndFields.EventLogTableName, whereClause, DBTablesAndFields.EventTypeField, (int)EventTypes.Flag, orderByClause));
 
       // When LoadAll runs from the constructor, no handler can be attached yet, so these raises
       // reach nobody. Bindings pick the values up when the view model becomes a DataContext.
@@ -143,7 +143,7 @@ namespace MW_ERP_Integration.EventLogViewer
     {
       // The highlighted BOM diff is built only when both events are type 2. Any other pairing
       // shows each event's raw data side by side.
-      if (this.TypeForEventOne == 2 && this.TypeForEventTwo == 2)
+      if (this.TypeForEventOne == (int)EventTypes.BOM && this.TypeForEventTwo == (int)EventTypes.BOM)
       {
         //BOM/BOM COMPARISON
         this.CompareRecordOne = null;
@@ -156,18 +156,18 @@ namespace MW_ERP_Integration.EventLogViewer
         System.Data.DataTable bomTableOne = null;
         int missingItemsInTableOne = 0;
         int modifiedItemsInTableOne = 0;
-        string stampInfo = "";
+        string errMsg = "";
         // GetBomCompareTable is called twice with the ids swapped, so each side's table is marked
-        // against the other. The second call overwrites stampInfo, and only the results of the two
+        // against the other. The second call overwrites errMsg, and only the results of the two
         // calls are used.
-        bool finishedBomOne = BOMCompare.GetBomCompareTable(IdForEventOne, IdForEventTwo, out bomTableOne, out missingItemsInTableOne, out modifiedItemsInTableOne, out stampInfo);
+        bool finishedBomOne = BOMCompare.GetBomCompareTable(IdForEventOne, IdForEventTwo, out bomTableOne, out missingItemsInTableOne, out modifiedItemsInTableOne, out errMsg);
 
         //Event Two
         System.Data.DataTable bomTableTwo = null;
         int missingItemsInTableTwo = 0;
         int modifiedItemsInTableTwo = 0;
         
-        bool finishedBomTwo = BOMCompare.GetBomCompareTable(IdForEventTwo, IdForEventOne, out bomTableTwo, out missingItemsInTableTwo, out modifiedItemsInTableTwo, out stampInfo);
+        bool finishedBomTwo = BOMCompare.GetBomCompareTable(IdForEventTwo, IdForEventOne, out bomTableTwo, out missingItemsInTableTwo, out modifiedItemsInTableTwo, out errMsg);
         
         if (finishedBomOne && finishedBomTwo)
         {

@@ -195,8 +195,8 @@ namespace MW_ERP_Integration.EventLogViewer
       // export is not routed back to this grid.
       if (fileName != "")
       {
-        var gridc = Logic.CopyAsCsvHandler(dg);
-        expGrid = new ExportGridToCsv(fileName, gridc);
+        var csvData = Logic.CopyAsCsvHandler(dg);
+        expGrid = new ExportGridToCsv(fileName, csvData);
         if (ExportFromCompare)
         {
           FadeComparisionGrid();
@@ -240,7 +240,7 @@ namespace MW_ERP_Integration.EventLogViewer
     {
       FadeMainGrid();
       // The wait message follows the first event's type, where 1 is the item-master event type.
-      if (ViewModelMain.TypeForEventOne == 1)
+      if (ViewModelMain.TypeForEventOne == (int)EventTypes.ItemMaster)
       {
         ShowWaitGrid(ApplicationShared.MyLocalizer.TranslateThis("Retrieving Item Master Records"), ApplicationShared.MyLocalizer.TranslateThis("Please wait..."));
       }
@@ -297,7 +297,7 @@ namespace MW_ERP_Integration.EventLogViewer
     {
       // The colour key applies only to the BOM-against-BOM diff, matching the branch in
       // LoadCompareTables.
-      if (ViewModelMain.TypeForEventOne == 2 && ViewModelMain.TypeForEventTwo == 2)
+      if (ViewModelMain.TypeForEventOne == (int)EventTypes.BOM && ViewModelMain.TypeForEventTwo == (int)EventTypes.BOM)
       {
         gridKey.Visibility = Visibility.Visible;
       }
