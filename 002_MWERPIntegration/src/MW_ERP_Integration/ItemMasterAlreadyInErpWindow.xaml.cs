@@ -136,13 +136,13 @@ namespace MW_ERP_Integration
                     if (ApplicationShared.IsOkToPassItemMasterInfo(longUid, manualFlagType) == true)
                     {
                         SharedCode.Log.WriteDebug("About to add to docs updated: " + longUid.ToString(), this.GetType().FullName, MethodBase.GetCurrentMethod().ToString());
-                        DocsUpdated.Add(Convert.ToInt64(longUid));
+                        DocsUpdated.Add(longUid);
                         SharedCode.Log.WriteDebug("After add to docs updated: " + longUid.ToString(), this.GetType().FullName, MethodBase.GetCurrentMethod().ToString());
                     }
                     else
                     {
                         SharedCode.Log.WriteDebug("About to add to docs NOT updated: " + longUid.ToString(), this.GetType().FullName, MethodBase.GetCurrentMethod().ToString());
-                        DocsNotUpdated.Add(Convert.ToInt64(longUid));
+                        DocsNotUpdated.Add(longUid);
                         SharedCode.Log.WriteDebug("After add to docs NOT updated: " + longUid.ToString(), this.GetType().FullName, MethodBase.GetCurrentMethod().ToString());
                     }
                 }
@@ -390,10 +390,10 @@ namespace MW_ERP_Integration
             gridBegin.Visibility = Visibility.Visible;
         }
 
-        private void ShowMessageGrid(string t, string m)
+        private void ShowMessageGrid(string title, string message)
         {
-            lblMsgTitle.Text = t;
-            lblMsgMsg.Text = m;
+            lblMsgTitle.Text = title;
+            lblMsgMsg.Text = message;
             gridMessage.IsEnabled = true;
             gridMessage.Visibility = Visibility.Visible;
         }

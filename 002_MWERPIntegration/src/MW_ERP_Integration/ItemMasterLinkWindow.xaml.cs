@@ -532,9 +532,9 @@ namespace MW_ERP_Integration
 					count++;
 					BackgroundThread.ReportProgress(count);
 
-					//Get this to update the revision drawings
-					string sqlDrawingRevisionsUpdate = ItemMasterLogic.GetUpdateDrawingUidsStatement(ProcessId);
-					result = DBConnection.ExecuteCommand(sqlDrawingRevisionsUpdate);
+					//Get this to update the drawing uids
+					string sqlDrawingUidsUpdate = ItemMasterLogic.GetUpdateDrawingUidsStatement(ProcessId);
+					result = DBConnection.ExecuteCommand(sqlDrawingUidsUpdate);
 
 					if (!result)
 					{

@@ -1028,16 +1028,16 @@ namespace MW_ERP_Integration
 
         internal static bool ShouldUseStoredProcedure()
         {
-            bool values = false;
+            bool useProcedure = false;
             if (ProceduresExist == true)
             {
                 if (!(ApplicationShared.GlobalSettings.IMSettings.ConditionsMain.TreeLevel < 0))
                 {
-                    values = true;
+                    useProcedure = true;
                 }
             }
 
-            return values;
+            return useProcedure;
         }
 
         /// <summary>
