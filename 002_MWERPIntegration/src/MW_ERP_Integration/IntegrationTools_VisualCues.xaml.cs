@@ -205,16 +205,16 @@ namespace MW_ERP_Integration {
             Log.TraceEnd(this.GetType().FullName, MethodBase.GetCurrentMethod().ToString());
         }
         /// <summary>
-        /// Every call marks the options as changed. bool1 is always true, so the Apply button is
+        /// Every call marks the options as changed. settingsOk is always true, so the Apply button is
         /// always enabled and its tooltip is cleared.
         /// </summary>
         internal void PossiblyEnableApplyButton() {
             Log.TraceStart(this.GetType().FullName, MethodBase.GetCurrentMethod().ToString());
             OptionHasChanged = true;
-            bool bool1 = true;
+            bool settingsOk = true;
             string toolMsg = "";
 
-            if (bool1) {
+            if (settingsOk) {
                 btnApply.IsEnabled = true;
                 btnApply.ToolTip = null;
             } else {

@@ -19,13 +19,13 @@ namespace Dalderio.Addin.Integration
             {
                 List<string> ret = new List<string>();
 
-                var version32 = SharedCode.General_Library.ReadRegistryValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\ElbeRia Software", "PATH");
+                var installFolder = SharedCode.General_Library.ReadRegistryValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\ElbeRia Software", "PATH");
 
                 // A missing value reads as "", leaving the list empty rather than adding a blank
                 // folder.
-                if (version32 != "")
+                if (installFolder != "")
                 {
-                    ret.Add(version32);
+                    ret.Add(installFolder);
                 }
 
                 return ret;

@@ -213,15 +213,15 @@ namespace Dalderio.Addin.Integration
             SharedCode.Log.TraceStart(GetType().FullName,
                 System.Reflection.MethodBase.GetCurrentMethod().ToString(), ColumnLetter);
 
-            string ColumnLetter2 = ColumnLetter.ToUpper();
+            string upperColumnLetter = ColumnLetter.ToUpper();
 
             int ret = 0;
 
-            if (ColumnLetter2.Length > 0)
+            if (upperColumnLetter.Length > 0)
             {
                 int Curr = 0;
 
-                foreach (char c in ColumnLetter2)
+                foreach (char c in upperColumnLetter)
                 {
                     decimal i = Convert.ToInt32(c);
                     // Subtracting 64 maps 'A'..'Z' to 1..26 by character code; characters outside
