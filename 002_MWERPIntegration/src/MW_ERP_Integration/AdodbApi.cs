@@ -16,7 +16,6 @@ namespace MW_ERP_Integration {
 
             ADODB.ConnectionClass connClass = new ADODB.ConnectionClass();
             ADODB.Connection conn = connClass;
-            conn = connClass;
 
             try {
                 // The ODBC driver name is prepended here, so the server, database, user and
@@ -39,8 +38,6 @@ namespace MW_ERP_Integration {
                         System.Reflection.MethodBase.GetCurrentMethod().ToString());
                 }
             }
-
-            conn = null;
 
             SharedCode.Log.TraceEnd(nameof(AdodbApi), System.Reflection.MethodBase.GetCurrentMethod().ToString(),
                          serverName + "|" + dbName + "|" + userId + "|" + connStatus);
