@@ -193,10 +193,10 @@ namespace MW_ERP_Integration {
             errMsg = "";
 
             if (LicManager.GetTheLicense()) {
-                if (ApplicationShared.ApplicationChecksAtStartup(out string errMsg2)) {
+                if (ApplicationShared.ApplicationChecksAtStartup(out string startupErrMsg)) {
                     retVal = ApplicationShared.IsOkToPassBomInfo(docUid, ref errMsg);
                 } else {
-                    MessageBox.Show(errMsg2);
+                    MessageBox.Show(startupErrMsg);
                 }
             }
 

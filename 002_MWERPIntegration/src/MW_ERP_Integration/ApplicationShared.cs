@@ -26,15 +26,15 @@ namespace MW_ERP_Integration
     private static UserOptions _myOptions;
     private static bool? _configsEnabled;
     private static bool? _workflowEnabled;
-    private static List<string> _genericExtensions = (List<string>) null;
+    private static List<string> _genericExtensions = null;
     internal static bool ReloadDateTimeFormats = true;
-    private static List<string> _dateTimeFormats = (List<string>) null;
-    private static string _synchedImThisRev = (string) null;
-    private static string _synchedImPreviousRev = (string) null;
-    private static string _synchedImNever = (string) null;
-    private static string _synchedBomThisRev = (string) null;
-    private static string _synchedBomPreviousRev = (string) null;
-    private static string _synchedBomNever = (string) null;
+    private static List<string> _dateTimeFormats = null;
+    private static string _synchedImThisRev = null;
+    private static string _synchedImPreviousRev = null;
+    private static string _synchedImNever = null;
+    private static string _synchedBomThisRev = null;
+    private static string _synchedBomPreviousRev = null;
+    private static string _synchedBomNever = null;
     private static string eventLogItemMasterCmd;
 
     internal static EnumIntegrations ErpIntegrationType
@@ -84,11 +84,11 @@ namespace MW_ERP_Integration
           {
             case EnumIntegrations.CadLink:
               Log.WriteDebug("Setting Integrator to CadLink", "MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString());
-              ApplicationShared._erpIntegration = (ErpIntegrator) new CadLinkIntegration();
+              ApplicationShared._erpIntegration = new CadLinkIntegration();
               break;
             case EnumIntegrations.CadTalk:
               Log.WriteDebug("Setting Integrator to CadTalk", "MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString());
-              ApplicationShared._erpIntegration = (ErpIntegrator) new CadTalkIntegration();
+              ApplicationShared._erpIntegration = new CadTalkIntegration();
               break;
           }
           Log.TraceEnd("MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString());
@@ -234,7 +234,7 @@ namespace MW_ERP_Integration
           string dateFileName = Path.Combine(option, "MW ERP Integration", "DATE_TIME_FORMATS.PAR");
           if (File.Exists(dateFileName))
           {
-            StreamReader streamReader = (StreamReader) null;
+            StreamReader streamReader = null;
             try
             {
               streamReader = new StreamReader(dateFileName, Encoding.ASCII);
@@ -244,7 +244,7 @@ namespace MW_ERP_Integration
               Log.WriteError(ex, "Unable to read file: " + dateFileName, "MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString());
               // If the file cannot be opened, the error is logged and the defaults are used
               // instead of stopping.
-              streamReader = (StreamReader) null;
+              streamReader = null;
             }
             if (streamReader != null)
             {
@@ -437,16 +437,16 @@ namespace MW_ERP_Integration
     {
       Log.TraceStart("MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString());
       double maxWidth = 0.0;
-      foreach (Button lstButton in lstButtons)
+      foreach (Button button in lstButtons)
       {
-        double actualWidth = lstButton.ActualWidth;
-        Log.WriteDebug("Button Name: " + lstButton.Name + "  Button Width: " + actualWidth.ToString(), "MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString());
+        double actualWidth = button.ActualWidth;
+        Log.WriteDebug("Button Name: " + button.Name + "  Button Width: " + actualWidth.ToString(), "MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString());
         if (actualWidth > maxWidth)
           maxWidth = actualWidth;
       }
       Log.WriteDebug("Max Width: " + maxWidth.ToString(), "MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString());
-      foreach (Button lstButton in lstButtons)
-        lstButton.Width = maxWidth;
+      foreach (Button button in lstButtons)
+        button.Width = maxWidth;
       Log.TraceEnd("MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString());
     }
 
@@ -542,11 +542,11 @@ namespace MW_ERP_Integration
       {
         string[] strArray = ListOfUids.Split(',');
         // The loops stop at the first match; the flag check lets the outer loop end early too.
-        foreach (long linkedGroup in MyMwPdmApi.GetLinkedGroup(docUid, false))
+        foreach (long linkedUid in MyMwPdmApi.GetLinkedGroup(docUid, false))
         {
           foreach (string str in strArray)
           {
-            if (Convert.ToInt64(str) == linkedGroup)
+            if (Convert.ToInt64(str) == linkedUid)
             {
               flag = true;
               break;
@@ -691,7 +691,7 @@ namespace MW_ERP_Integration
       string insertCmd = "";
       // The part number is the document's ID field; quotes in it are doubled when it is placed in
       // the value list.
-      string documentValue = DBConnection.GetDocumentValue(docUid, Localizer.IdField);
+      string partNumber = DBConnection.GetDocumentValue(docUid, Localizer.IdField);
       long linkedParentDrawing = DBConnection.GetLinkedParentDrawing(docUid);
       string modelRev = DBConnection.GetDocumentValue(docUid, Localizer.RevField);
       string drawingRev = "";
@@ -702,7 +702,7 @@ namespace MW_ERP_Integration
       StringBuilder fieldList = new StringBuilder(DBTablesAndFields.FieldItemMasterProcessId + ", " + DBTablesAndFields.FieldItemMasterPartNumber + ", " + DBTablesAndFields.FieldItemMasterModelUid + ", " + DBTablesAndFields.FieldItemMasterPushsedToErp + ", " + DBTablesAndFields.FieldItemMasterPushsedToMW);
       // Both pushed flags start at 0. Later steps look for rows with the ERP flag set to 1 before
       // marking documents as synchronised.
-      StringBuilder valueList = new StringBuilder(string.Format("{0}, '{1}', {2}, 0, 0", (object) processId, (object) documentValue.Replace("'", "''"), (object) docUid.ToString()));
+      StringBuilder valueList = new StringBuilder(string.Format("{0}, '{1}', {2}, 0, 0", processId, partNumber.Replace("'", "''"), docUid.ToString()));
       if (linkedParentDrawing > 0L)
       {
         fieldList.Append(", " + DBTablesAndFields.FieldItemMasterDrawingUid);
@@ -1174,10 +1174,10 @@ namespace MW_ERP_Integration
           itemMasterConditions = ApplicationShared.GlobalSettings.IMSettings.ConditionsFlagNotSynched;
           break;
       }
-      string documentValue = DBConnection.GetDocumentValue(docUid, Localizer.FileNameField);
+      string fileName = DBConnection.GetDocumentValue(docUid, Localizer.FileNameField);
       string extension = "";
-      if (documentValue != "")
-        extension = General_Library.GetFileExtension(documentValue);
+      if (fileName != "")
+        extension = General_Library.GetFileExtension(fileName);
       if (extension != "")
       {
         foreach (string excludedGeneric in itemMasterConditions.ExcludedGenerics)
@@ -1888,8 +1888,8 @@ namespace MW_ERP_Integration
       bool checkConfigRev;
       if (!itemMasterConditions.ReExportSameConfigRevOk)
       {
-        bool? revSchemeEnabled = RevScheme.ConfigRevsEnabled;
-        checkConfigRev = revSchemeEnabled.GetValueOrDefault() & revSchemeEnabled.HasValue;
+        bool? configRevsEnabled = RevScheme.ConfigRevsEnabled;
+        checkConfigRev = configRevsEnabled.GetValueOrDefault() & configRevsEnabled.HasValue;
       }
       else
         checkConfigRev = false;
@@ -1926,8 +1926,8 @@ namespace MW_ERP_Integration
       bool checkConfigRev;
       if (!ApplicationShared.GlobalSettings.BomOptions.ReExportSameConfigRevOk)
       {
-        bool? revSchemeEnabled = RevScheme.ConfigRevsEnabled;
-        checkConfigRev = revSchemeEnabled.GetValueOrDefault() & revSchemeEnabled.HasValue;
+        bool? configRevsEnabled = RevScheme.ConfigRevsEnabled;
+        checkConfigRev = configRevsEnabled.GetValueOrDefault() & configRevsEnabled.HasValue;
       }
       else
         checkConfigRev = false;
@@ -2018,19 +2018,19 @@ namespace MW_ERP_Integration
     {
       Log.TraceStart("MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString(), docUid.ToString());
       long modelUid = 0;
-      string documentValue = DBConnection.GetDocumentValue(docUid, Localizer.TField);
-      if (documentValue.ToUpper() == "A" || documentValue.ToUpper() == "P")
+      string docType = DBConnection.GetDocumentValue(docUid, Localizer.TField);
+      if (docType.ToUpper() == "A" || docType.ToUpper() == "P")
       {
         modelUid = docUid;
       }
-      else if (documentValue.ToUpper() == "D" || documentValue.ToUpper() == "G")
+      else if (docType.ToUpper() == "D" || docType.ToUpper() == "G")
       {
         long childModel = DBConnection.GetLinkedChildModel(docUid);
         if (childModel > 0L)
         {
           modelUid = childModel;
         }
-        else if (documentValue == "G")
+        else if (docType == "G")
         {
           long linkedParentDrawing = DBConnection.GetLinkedParentDrawing(docUid);
           if (linkedParentDrawing > 0L)
@@ -2053,8 +2053,8 @@ namespace MW_ERP_Integration
     {
       Log.TraceStart("MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString(), docUid.ToString());
       List<long> longList = new List<long>();
-      foreach (string allValue in DBConnection.GetAllValues("SELECT " + Localizer.UidField + " FROM " + Localizer.DocTable + " WHERE " + Localizer.FileDirectoryField + " + " + Localizer.FileNameField + " IN (SELECT " + Localizer.FileDirectoryField + " + " + Localizer.FileNameField + " FROM " + Localizer.DocTable + " WHERE " + Localizer.UidField + " = " + docUid.ToString() + ") AND " + Localizer.UidField + " <> " + docUid.ToString()))
-        longList.Add(long.Parse(allValue));
+      foreach (string uid in DBConnection.GetAllValues("SELECT " + Localizer.UidField + " FROM " + Localizer.DocTable + " WHERE " + Localizer.FileDirectoryField + " + " + Localizer.FileNameField + " IN (SELECT " + Localizer.FileDirectoryField + " + " + Localizer.FileNameField + " FROM " + Localizer.DocTable + " WHERE " + Localizer.UidField + " = " + docUid.ToString() + ") AND " + Localizer.UidField + " <> " + docUid.ToString()))
+        longList.Add(long.Parse(uid));
       Log.TraceEnd("MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString(), docUid.ToString() + "|" + longList.Count.ToString());
       return longList;
     }
@@ -2067,15 +2067,15 @@ namespace MW_ERP_Integration
     {
       Log.TraceStart("MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString(), docUid.ToString());
       long mainUid = docUid;
-      string documentValue = DBConnection.GetDocumentValue(docUid, Localizer.TField);
-      if (documentValue.ToUpper() == "D" || documentValue.ToUpper() == "G")
+      string docType = DBConnection.GetDocumentValue(docUid, Localizer.TField);
+      if (docType.ToUpper() == "D" || docType.ToUpper() == "G")
       {
         long childModel = DBConnection.GetLinkedChildModel(docUid);
         if (childModel > 0L)
         {
           mainUid = childModel;
         }
-        else if (documentValue == "G")
+        else if (docType == "G")
         {
           long linkedParentDrawing = DBConnection.GetLinkedParentDrawing(docUid);
           if (linkedParentDrawing > 0L)
@@ -2154,8 +2154,8 @@ namespace MW_ERP_Integration
         // configuration rev is written only when configuration revs are enabled.
         string existsClause = "EXISTS (SELECT " + DBTablesAndFields.FieldItemMasterModelUid + " FROM " + DBTablesAndFields.TableItemMaster + " WHERE " + Localizer.DocTable + "." + Localizer.UidField + " = " + DBTablesAndFields.TableItemMaster + "." + DBTablesAndFields.FieldItemMasterModelUid + " AND " + DBTablesAndFields.FieldItemMasterProcessId + " = " + processId.ToString() + " AND " + DBTablesAndFields.FieldItemMasterPushsedToErp + " = 1)";
         string updateCmd;
-        bool? revSchemeEnabled = RevScheme.ConfigRevsEnabled;
-        if (revSchemeEnabled.GetValueOrDefault() & revSchemeEnabled.HasValue)
+        bool? configRevsEnabled = RevScheme.ConfigRevsEnabled;
+        if (configRevsEnabled.GetValueOrDefault() & configRevsEnabled.HasValue)
           updateCmd = "UPDATE " + Localizer.DocTable + " SET " + DBTablesAndFields.FieldDocumentItemMasterRev + " = " + Localizer.RevField + ", " + DBTablesAndFields.FieldDocumentItemMasterBy + " = '" + MyMwPdmApi.MyUserName.Replace("'", "''") + "', " + DBTablesAndFields.FieldDocumentItemMasterDate + " = GETDATE(), " + DBTablesAndFields.FieldDocumentItemMasterConfigRev + " = " + Localizer.ConfigRevField + " WHERE " + Localizer.RevField + " IS NOT NULL AND " + existsClause;
         else
           updateCmd = "UPDATE " + Localizer.DocTable + " SET " + DBTablesAndFields.FieldDocumentItemMasterRev + " = " + Localizer.RevField + ", " + DBTablesAndFields.FieldDocumentItemMasterBy + " = '" + MyMwPdmApi.MyUserName.Replace("'", "''") + "', " + DBTablesAndFields.FieldDocumentItemMasterDate + " = GETDATE() WHERE " + Localizer.RevField + " IS NOT NULL AND " + existsClause;
@@ -2190,7 +2190,7 @@ namespace MW_ERP_Integration
         stringBuilder.Append(DBTablesAndFields.FieldDocumentBomRev + " = '" + Localizer.NewState.Replace("'", "''") + "',");
       else
         stringBuilder.Append(DBTablesAndFields.FieldDocumentBomRev + " = " + Localizer.RevField + ",");
-      stringBuilder.Append(string.Format(" {0} = '{1}', {2} = GetDate(), {3} = {4} WHERE {5} = {6}", (object) DBTablesAndFields.FieldDocumentBomBy, (object) MyMwPdmApi.MyUserName.Replace("'", "''"), (object) DBTablesAndFields.FieldDocumentBomDate, (object) DBTablesAndFields.FieldDocumentBomConfigRev, (object) Localizer.ConfigRevField, (object) Localizer.UidField, (object) asmUid));
+      stringBuilder.Append(string.Format(" {0} = '{1}', {2} = GetDate(), {3} = {4} WHERE {5} = {6}", DBTablesAndFields.FieldDocumentBomBy, MyMwPdmApi.MyUserName.Replace("'", "''"), DBTablesAndFields.FieldDocumentBomDate, DBTablesAndFields.FieldDocumentBomConfigRev, Localizer.ConfigRevField, Localizer.UidField, asmUid));
       string cmdStr = stringBuilder.ToString();
       flag = DBConnection.ExecuteCommand(cmdStr);
       if (flag)
@@ -2198,7 +2198,7 @@ namespace MW_ERP_Integration
         string documentValue = DBConnection.GetDocumentValue(asmUid, Localizer.RevField);
         if (documentValue != "")
         {
-          cmdStr = string.Format("UPDATE {0} SET {1} = '{2}', {3} = GETDATE() WHERE {4} = {5} AND {6} = '{7}'", (object) Localizer.RevTable, (object) DBTablesAndFields.FieldRevisionsBomBy, (object) MyMwPdmApi.MyUserName.Replace("'", "''"), (object) DBTablesAndFields.FieldRevisionsBomDate, (object) Localizer.DocUidField, (object) asmUid, (object) Localizer.RevField, (object) documentValue.Replace("'", "''"));
+          cmdStr = string.Format("UPDATE {0} SET {1} = '{2}', {3} = GETDATE() WHERE {4} = {5} AND {6} = '{7}'", Localizer.RevTable, DBTablesAndFields.FieldRevisionsBomBy, MyMwPdmApi.MyUserName.Replace("'", "''"), DBTablesAndFields.FieldRevisionsBomDate, Localizer.DocUidField, asmUid, Localizer.RevField, documentValue.Replace("'", "''"));
           flag = DBConnection.ExecuteCommand(cmdStr);
         }
       }
@@ -2257,7 +2257,7 @@ namespace MW_ERP_Integration
     {
       Log.TraceStart("MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString(), (uid.ToString() ?? ""));
       bool flag = false;
-      string cmdStr = string.Format("SELECT {0} FROM {1} WHERE {2} = {3} AND {4} IS NOT NULL", (object) Localizer.UidField, (object) Localizer.DocTable, (object) Localizer.UidField, (object) uid, (object) DBTablesAndFields.FieldDocumentItemMasterRev);
+      string cmdStr = string.Format("SELECT {0} FROM {1} WHERE {2} = {3} AND {4} IS NOT NULL", Localizer.UidField, Localizer.DocTable, Localizer.UidField, uid, DBTablesAndFields.FieldDocumentItemMasterRev);
       if (DBConnection.GetValue(cmdStr) != "")
       {
         flag = true;
@@ -2298,7 +2298,7 @@ namespace MW_ERP_Integration
         Log.WriteDebug("File is empty or does not exist: " + file, "MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString());
         try
         {
-          im.Source = (ImageSource) null;
+          im.Source = null;
         }
         catch (Exception ex)
         {
@@ -2315,7 +2315,7 @@ namespace MW_ERP_Integration
           // The path must be absolute; a relative path throws here and is logged by the catch.
           bitmapImage.UriSource = new Uri(file, UriKind.Absolute);
           bitmapImage.EndInit();
-          im.Source = (ImageSource) bitmapImage;
+          im.Source = bitmapImage;
         }
         catch (Exception ex)
         {
@@ -2363,7 +2363,7 @@ namespace MW_ERP_Integration
         // For each pushed item-master row, the state and rev are copied from the document, with
         // event type 1 and the completed value used as the event date.
         if (string.IsNullOrEmpty(ApplicationShared.eventLogItemMasterCmd) || string.IsNullOrWhiteSpace(ApplicationShared.eventLogItemMasterCmd))
-          ApplicationShared.eventLogItemMasterCmd = string.Format("\r\n                    INSERT INTO {0}\r\n                      ({1}, {2}, {3}, \r\n                        {4}, {5}, \r\n                      {6}, {7}, {8}) \r\n                      SELECT I.{9}, D.{10}, D.{11},\r\n                    '{12}', \r\n                     I. {13}, {14}, '{15}', \r\n                        I.{16} \r\n                      FROM {17} AS I\r\n                        INNER JOIN {18} AS D\r\n                        ON D.{19} = I.{20}\r\n                      WHERE I.{21} = 1 AND I.{22} = ", (object) DBTablesAndFields.EventLogTableName, (object) DBTablesAndFields.EventDocUidField, (object) DBTablesAndFields.EventStateField, (object) DBTablesAndFields.EventRevField, (object) DBTablesAndFields.EventUserNameField, (object) DBTablesAndFields.EventDateField, (object) DBTablesAndFields.EventTypeField, (object) DBTablesAndFields.EventDescriptionField, (object) DBTablesAndFields.EventProcessId, (object) DBTablesAndFields.FieldItemMasterModelUid, (object) Localizer.StateField, (object) Localizer.RevField, (object) MyMwPdmApi.MyUserName.Replace("'", "''"), (object) DBTablesAndFields.FieldItemMasterCompleted, (object) 1, (object) ApplicationShared.MyLocalizer.TranslateThis("PUSHED ITEM MASTER INFORMATION").Replace("'", "''"), (object) DBTablesAndFields.FieldItemMasterProcessId, (object) DBTablesAndFields.TableItemMaster, (object) Localizer.DocTable, (object) Localizer.UidField, (object) DBTablesAndFields.FieldItemMasterModelUid, (object) DBTablesAndFields.FieldItemMasterPushsedToErp, (object) DBTablesAndFields.FieldItemMasterProcessId);
+          ApplicationShared.eventLogItemMasterCmd = string.Format("\r\n                    INSERT INTO {0}\r\n                      ({1}, {2}, {3}, \r\n                        {4}, {5}, \r\n                      {6}, {7}, {8}) \r\n                      SELECT I.{9}, D.{10}, D.{11},\r\n                    '{12}', \r\n                     I. {13}, {14}, '{15}', \r\n                        I.{16} \r\n                      FROM {17} AS I\r\n                        INNER JOIN {18} AS D\r\n                        ON D.{19} = I.{20}\r\n                      WHERE I.{21} = 1 AND I.{22} = ", DBTablesAndFields.EventLogTableName, DBTablesAndFields.EventDocUidField, DBTablesAndFields.EventStateField, DBTablesAndFields.EventRevField, DBTablesAndFields.EventUserNameField, DBTablesAndFields.EventDateField, DBTablesAndFields.EventTypeField, DBTablesAndFields.EventDescriptionField, DBTablesAndFields.EventProcessId, DBTablesAndFields.FieldItemMasterModelUid, Localizer.StateField, Localizer.RevField, MyMwPdmApi.MyUserName.Replace("'", "''"), DBTablesAndFields.FieldItemMasterCompleted, (int) EventLogViewer.EventTypes.ItemMaster, ApplicationShared.MyLocalizer.TranslateThis("PUSHED ITEM MASTER INFORMATION").Replace("'", "''"), DBTablesAndFields.FieldItemMasterProcessId, DBTablesAndFields.TableItemMaster, Localizer.DocTable, Localizer.UidField, DBTablesAndFields.FieldItemMasterModelUid, DBTablesAndFields.FieldItemMasterPushsedToErp, DBTablesAndFields.FieldItemMasterProcessId);
         return ApplicationShared.eventLogItemMasterCmd;
       }
     }
@@ -2381,22 +2381,22 @@ namespace MW_ERP_Integration
     /// </summary>
     internal static void AddBOMEventToEventLog(long asmUid, string bomTableName, long processId)
     {
-      string documentValue = DBConnection.GetDocumentValue(asmUid, Localizer.IdField);
-      string cmdStr1 = string.Format("\r\n                  SELECT {0} FROM {1} \r\n                  WHERE {2} = '{3}' \r\n                  AND {4} = {5} \r\n                  AND {6} = 1", (object) DBTablesAndFields.FieldBomCompleted, (object) bomTableName, (object) DBTablesAndFields.FieldTopLevelAsm, (object) documentValue.Replace("'", "''"), (object) DBTablesAndFields.FieldBomProcessId, (object) processId, (object) DBTablesAndFields.FieldBomPushsedToErp);
+      string asmId = DBConnection.GetDocumentValue(asmUid, Localizer.IdField);
+      string completedCmd = string.Format("\r\n                  SELECT {0} FROM {1} \r\n                  WHERE {2} = '{3}' \r\n                  AND {4} = {5} \r\n                  AND {6} = 1", DBTablesAndFields.FieldBomCompleted, bomTableName, DBTablesAndFields.FieldTopLevelAsm, asmId.Replace("'", "''"), DBTablesAndFields.FieldBomProcessId, processId, DBTablesAndFields.FieldBomPushsedToErp);
       // The completed value is taken as text and stored as the event date of the assembly event.
-      string completedDate = DBConnection.GetValue(cmdStr1, false);
+      string completedDate = DBConnection.GetValue(completedCmd, false);
       if (completedDate == "")
         return;
       string state = DBConnection.GetDocumentValue(asmUid, Localizer.StateField);
       string revision = DBConnection.GetDocumentValue(asmUid, Localizer.RevField);
-      string cmdStr2 = string.Format("\r\n                  INSERT INTO {0} \r\n                  ({1}, {2}, {3},\r\n                    {4}, {5}, \r\n                  {6}, {7},  \r\n                  {8}, {9}) \r\n                  VALUES \r\n                  ({10}, '{11}', '{12}',\r\n                    '{13}', '{14}', \r\n                  {15}, '{16}', {17}, '{18}')", (object) DBTablesAndFields.EventLogTableName, (object) DBTablesAndFields.EventDocUidField, (object) DBTablesAndFields.EventStateField, (object) DBTablesAndFields.EventRevField, (object) DBTablesAndFields.EventUserNameField, (object) DBTablesAndFields.EventDateField, (object) DBTablesAndFields.EventTypeField, (object) DBTablesAndFields.EventDescriptionField, (object) DBTablesAndFields.EventProcessId, (object) DBTablesAndFields.EventBomTableField, (object) asmUid, (object) state.Replace("'", "''"), (object) revision.Replace("'", "''"), (object) MyMwPdmApi.MyUserName.Replace("'", "''"), (object) completedDate.Replace("'", "''"), (object) 2, (object) ApplicationShared.MyLocalizer.TranslateThis("PUSHED BOM INFORMATION").Replace("'", "''"), (object) processId, (object) bomTableName.Replace("'", "''"));
+      string asmEventCmd = string.Format("\r\n                  INSERT INTO {0} \r\n                  ({1}, {2}, {3},\r\n                    {4}, {5}, \r\n                  {6}, {7},  \r\n                  {8}, {9}) \r\n                  VALUES \r\n                  ({10}, '{11}', '{12}',\r\n                    '{13}', '{14}', \r\n                  {15}, '{16}', {17}, '{18}')", DBTablesAndFields.EventLogTableName, DBTablesAndFields.EventDocUidField, DBTablesAndFields.EventStateField, DBTablesAndFields.EventRevField, DBTablesAndFields.EventUserNameField, DBTablesAndFields.EventDateField, DBTablesAndFields.EventTypeField, DBTablesAndFields.EventDescriptionField, DBTablesAndFields.EventProcessId, DBTablesAndFields.EventBomTableField, asmUid, state.Replace("'", "''"), revision.Replace("'", "''"), MyMwPdmApi.MyUserName.Replace("'", "''"), completedDate.Replace("'", "''"), (int) EventLogViewer.EventTypes.BOM, ApplicationShared.MyLocalizer.TranslateThis("PUSHED BOM INFORMATION").Replace("'", "''"), processId, bomTableName.Replace("'", "''"));
       // Component events are written only if the assembly event was inserted.
-      if (!DBConnection.ExecuteCommand(cmdStr2))
+      if (!DBConnection.ExecuteCommand(asmEventCmd))
         return;
       // Component rows are read from the BOM table's DOC_ prefixed UID column and joined to the
       // document table. The assembly ID is added to the description in brackets.
-      string cmdStr3 = string.Format("\r\n                     INSERT INTO {0} \r\n                      ({1}, {2}, {3},\r\n                    {4}, {5}, \r\n                  {6}, {7},  \r\n                  {8}, {9}) \r\n                      SELECT B.DOC_{10}, D.{11}, D.{12},\r\n                    '{13}', \r\n                      B.{14}, {15}, '{16} ({17})', \r\n                      B.{18}, '{19}' \r\n                      FROM {20} AS B\r\n                    INNER JOIN {26} AS D\r\n                    ON B.DOC_{21} = D.{22}\r\n                      WHERE B.{23} = 1 \r\n                      AND B.{24} = {25}", (object) DBTablesAndFields.EventLogTableName, (object) DBTablesAndFields.EventDocUidField, (object) DBTablesAndFields.EventStateField, (object) DBTablesAndFields.EventRevField, (object) DBTablesAndFields.EventUserNameField, (object) DBTablesAndFields.EventDateField, (object) DBTablesAndFields.EventTypeField, (object) DBTablesAndFields.EventDescriptionField, (object) DBTablesAndFields.EventProcessId, (object) DBTablesAndFields.EventBomTableField, (object) Localizer.UidField, (object) Localizer.StateField, (object) Localizer.RevField, (object) MyMwPdmApi.MyUserName.Replace("'", "''"), (object) DBTablesAndFields.FieldBomCompleted, (object) 3, (object) ApplicationShared.MyLocalizer.TranslateThis("COMPONENT IN BOM").Replace("'", "''"), (object) documentValue.Replace("'", "''"), (object) DBTablesAndFields.FieldBomProcessId, (object) bomTableName.Replace("'", "''"), (object) bomTableName, (object) Localizer.UidField, (object) Localizer.UidField, (object) DBTablesAndFields.FieldBomPushsedToErp, (object) DBTablesAndFields.FieldBomProcessId, (object) processId, (object) Localizer.DocTable);
-      DBConnection.ExecuteCommand(cmdStr3);
+      string componentEventsCmd = string.Format("\r\n                     INSERT INTO {0} \r\n                      ({1}, {2}, {3},\r\n                    {4}, {5}, \r\n                  {6}, {7},  \r\n                  {8}, {9}) \r\n                      SELECT B.DOC_{10}, D.{11}, D.{12},\r\n                    '{13}', \r\n                      B.{14}, {15}, '{16} ({17})', \r\n                      B.{18}, '{19}' \r\n                      FROM {20} AS B\r\n                    INNER JOIN {26} AS D\r\n                    ON B.DOC_{21} = D.{22}\r\n                      WHERE B.{23} = 1 \r\n                      AND B.{24} = {25}", DBTablesAndFields.EventLogTableName, DBTablesAndFields.EventDocUidField, DBTablesAndFields.EventStateField, DBTablesAndFields.EventRevField, DBTablesAndFields.EventUserNameField, DBTablesAndFields.EventDateField, DBTablesAndFields.EventTypeField, DBTablesAndFields.EventDescriptionField, DBTablesAndFields.EventProcessId, DBTablesAndFields.EventBomTableField, Localizer.UidField, Localizer.StateField, Localizer.RevField, MyMwPdmApi.MyUserName.Replace("'", "''"), DBTablesAndFields.FieldBomCompleted, (int) EventLogViewer.EventTypes.BomComponent, ApplicationShared.MyLocalizer.TranslateThis("COMPONENT IN BOM").Replace("'", "''"), asmId.Replace("'", "''"), DBTablesAndFields.FieldBomProcessId, bomTableName.Replace("'", "''"), bomTableName, Localizer.UidField, Localizer.UidField, DBTablesAndFields.FieldBomPushsedToErp, DBTablesAndFields.FieldBomProcessId, processId, Localizer.DocTable);
+      DBConnection.ExecuteCommand(componentEventsCmd);
     }
 
     /// <summary>
@@ -2422,7 +2422,7 @@ namespace MW_ERP_Integration
       // The UID list is parsed and rebuilt, so only numeric entries reach the SQL. A null or
       // all-invalid list produces an empty IN () clause.
       string uidList = docUids == null ? "" : ApplicationShared.ConvertListInt64ToString(ApplicationShared.ConvertStringToListInt64(docUids));
-      string cmdStr = string.Format("\r\n                    INSERT INTO {0} \r\n                      ({1}, {2}, {3}, \r\n                  {4}, {5}, \r\n                {6}, {7},\r\n                  {8}, {9}) \r\n                    SELECT {10}, '{11}', \r\n                    GetDate(), {12}, 'FLAG SET', {13}, {14}, {15}, '{16}' \r\n                    FROM {17} WHERE {18} IN ({19})", (object) DBTablesAndFields.EventLogTableName, (object) DBTablesAndFields.EventDocUidField, (object) DBTablesAndFields.EventUserNameField, (object) DBTablesAndFields.EventDateField, (object) DBTablesAndFields.EventTypeField, (object) DBTablesAndFields.EventDescriptionField, (object) DBTablesAndFields.EventStateField, (object) DBTablesAndFields.EventRevField, (object) DBTablesAndFields.EventFlagTypeField, (object) DBTablesAndFields.EventFlagDescField, (object) Localizer.UidField, (object) MyMwPdmApi.MyUserName.Replace("'", "''"), (object) 4, (object) Localizer.StateField, (object) Localizer.RevField, (object) flagType, (object) flagDescription, (object) Localizer.DocTable, (object) Localizer.UidField, (object) uidList);
+      string cmdStr = string.Format("\r\n                    INSERT INTO {0} \r\n                      ({1}, {2}, {3}, \r\n                  {4}, {5}, \r\n                {6}, {7},\r\n                  {8}, {9}) \r\n                    SELECT {10}, '{11}', \r\n                    GetDate(), {12}, 'FLAG SET', {13}, {14}, {15}, '{16}' \r\n                    FROM {17} WHERE {18} IN ({19})", DBTablesAndFields.EventLogTableName, DBTablesAndFields.EventDocUidField, DBTablesAndFields.EventUserNameField, DBTablesAndFields.EventDateField, DBTablesAndFields.EventTypeField, DBTablesAndFields.EventDescriptionField, DBTablesAndFields.EventStateField, DBTablesAndFields.EventRevField, DBTablesAndFields.EventFlagTypeField, DBTablesAndFields.EventFlagDescField, Localizer.UidField, MyMwPdmApi.MyUserName.Replace("'", "''"), (int) EventLogViewer.EventTypes.Flag, Localizer.StateField, Localizer.RevField, flagType, flagDescription, Localizer.DocTable, Localizer.UidField, uidList);
       DBConnection.ExecuteCommand(cmdStr);
     }
   }
