@@ -152,10 +152,10 @@ namespace MW_ERP_Integration
           Log.TraceStart("MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString());
           // Default to false before reading, so an option that is absent or unrecognised still
           // leaves HasValue true and the option is not read again.
-          ApplicationShared._configsEnabled = new bool?(false);
+          ApplicationShared._configsEnabled = false;
           string option = MyMwPdmApi.GetOption("SAVE_CONFIGURATIONS_AS_DISTINCT_RECORDS");
           if (General_Library.StringMeansTrue(option))
-            ApplicationShared._configsEnabled = new bool?(true);
+            ApplicationShared._configsEnabled = true;
           Log.TraceEnd("MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString());
           return ApplicationShared._configsEnabled;
         }
@@ -174,10 +174,10 @@ namespace MW_ERP_Integration
         if (!ApplicationShared._workflowEnabled.HasValue)
         {
           Log.TraceStart("MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString());
-          ApplicationShared._workflowEnabled = new bool?(false);
+          ApplicationShared._workflowEnabled = false;
           string option = MyMwPdmApi.GetOption("OK_WORKFLOW_MODE");
           if (General_Library.StringMeansTrue(option))
-            ApplicationShared._workflowEnabled = new bool?(true);
+            ApplicationShared._workflowEnabled = true;
           Log.TraceEnd("MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString());
           return ApplicationShared._workflowEnabled;
         }
@@ -1214,9 +1214,8 @@ namespace MW_ERP_Integration
           itemMasterConditions = ApplicationShared.GlobalSettings.IMSettings.ConditionsFlagNotSynched;
           break;
       }
-      bool? workflowEnabled = ApplicationShared.WorkflowEnabled;
       // The nullable test is true only when WorkflowEnabled is exactly true.
-      if (workflowEnabled.GetValueOrDefault() & workflowEnabled.HasValue && itemMasterConditions.AllowCheckedInDocs && itemMasterConditions.RequireWorkflow)
+      if (ApplicationShared.WorkflowEnabled == true && itemMasterConditions.AllowCheckedInDocs && itemMasterConditions.RequireWorkflow)
       {
         if (DBConnection.TableExists("DBW_EC"))
         {
@@ -1246,8 +1245,7 @@ namespace MW_ERP_Integration
     {
       Log.TraceStart("MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString(), docUid.ToString());
       bool flag = true;
-      bool? workflowEnabled = ApplicationShared.WorkflowEnabled;
-      if (workflowEnabled.GetValueOrDefault() & workflowEnabled.HasValue && ApplicationShared.GlobalSettings.BomOptions.AllowCheckedInDocs && ApplicationShared.GlobalSettings.BomOptions.RequireWorkflow)
+      if (ApplicationShared.WorkflowEnabled == true && ApplicationShared.GlobalSettings.BomOptions.AllowCheckedInDocs && ApplicationShared.GlobalSettings.BomOptions.RequireWorkflow)
       {
         if (DBConnection.TableExists("DBW_EC"))
         {
@@ -1519,8 +1517,7 @@ namespace MW_ERP_Integration
         }
         else
         {
-          bool? revSchemeEnabled = RevScheme.AdvRevSchemeEnabled;
-          if (revSchemeEnabled.GetValueOrDefault() & revSchemeEnabled.HasValue)
+          if (RevScheme.AdvRevSchemeEnabled == true)
           {
             // An empty current rev passes the scheme check.
             string documentValue = DBConnection.GetDocumentValue(docUid, Localizer.RevField);
@@ -1591,8 +1588,7 @@ namespace MW_ERP_Integration
         }
         else
         {
-          bool? revSchemeEnabled = RevScheme.AdvRevSchemeEnabled;
-          if (revSchemeEnabled.GetValueOrDefault() & revSchemeEnabled.HasValue)
+          if (RevScheme.AdvRevSchemeEnabled == true)
           {
             string documentValue = DBConnection.GetDocumentValue(docUid, Localizer.RevField);
             if (documentValue != "")
@@ -1652,8 +1648,7 @@ namespace MW_ERP_Integration
           itemMasterConditions = ApplicationShared.GlobalSettings.IMSettings.ConditionsFlagNotSynched;
           break;
       }
-      bool? revSchemeEnabled = RevScheme.ConfigRevsEnabled;
-      if (revSchemeEnabled.GetValueOrDefault() & revSchemeEnabled.HasValue && !itemMasterConditions.AllConfigRevsAllowed())
+      if (RevScheme.ConfigRevsEnabled == true && !itemMasterConditions.AllConfigRevsAllowed())
       {
         if (itemMasterConditions.AllowConfigSpecificReleaseRevs)
         {
@@ -1675,10 +1670,7 @@ namespace MW_ERP_Integration
         }
         else
         {
-          // Reuses the variable: from here it holds the advanced-scheme setting, not the
-          // config-rev setting.
-          revSchemeEnabled = RevScheme.AdvRevSchemeEnabled;
-          if (revSchemeEnabled.GetValueOrDefault() & revSchemeEnabled.HasValue)
+          if (RevScheme.AdvRevSchemeEnabled == true)
           {
             string documentValue = DBConnection.GetDocumentValue(docUid, Localizer.ConfigRevField);
             if (documentValue != "")
@@ -1724,8 +1716,7 @@ namespace MW_ERP_Integration
     {
       Log.TraceStart("MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString(), docUid.ToString());
       bool flag = true;
-      bool? revSchemeEnabled = RevScheme.ConfigRevsEnabled;
-      if (revSchemeEnabled.GetValueOrDefault() & revSchemeEnabled.HasValue && !ApplicationShared.GlobalSettings.BomOptions.AllConfigRevsAllowed())
+      if (RevScheme.ConfigRevsEnabled == true && !ApplicationShared.GlobalSettings.BomOptions.AllConfigRevsAllowed())
       {
         if (ApplicationShared.GlobalSettings.BomOptions.AllowConfigSpecificReleaseRevs)
         {
@@ -1747,8 +1738,7 @@ namespace MW_ERP_Integration
         }
         else
         {
-          revSchemeEnabled = RevScheme.AdvRevSchemeEnabled;
-          if (revSchemeEnabled.GetValueOrDefault() & revSchemeEnabled.HasValue)
+          if (RevScheme.AdvRevSchemeEnabled == true)
           {
             string documentValue = DBConnection.GetDocumentValue(docUid, Localizer.ConfigRevField);
             if (documentValue != "")
@@ -1888,8 +1878,7 @@ namespace MW_ERP_Integration
       bool checkConfigRev;
       if (!itemMasterConditions.ReExportSameConfigRevOk)
       {
-        bool? configRevsEnabled = RevScheme.ConfigRevsEnabled;
-        checkConfigRev = configRevsEnabled.GetValueOrDefault() & configRevsEnabled.HasValue;
+        checkConfigRev = RevScheme.ConfigRevsEnabled == true;
       }
       else
         checkConfigRev = false;
@@ -1926,8 +1915,7 @@ namespace MW_ERP_Integration
       bool checkConfigRev;
       if (!ApplicationShared.GlobalSettings.BomOptions.ReExportSameConfigRevOk)
       {
-        bool? configRevsEnabled = RevScheme.ConfigRevsEnabled;
-        checkConfigRev = configRevsEnabled.GetValueOrDefault() & configRevsEnabled.HasValue;
+        checkConfigRev = RevScheme.ConfigRevsEnabled == true;
       }
       else
         checkConfigRev = false;
@@ -2154,8 +2142,7 @@ namespace MW_ERP_Integration
         // configuration rev is written only when configuration revs are enabled.
         string existsClause = "EXISTS (SELECT " + DBTablesAndFields.FieldItemMasterModelUid + " FROM " + DBTablesAndFields.TableItemMaster + " WHERE " + Localizer.DocTable + "." + Localizer.UidField + " = " + DBTablesAndFields.TableItemMaster + "." + DBTablesAndFields.FieldItemMasterModelUid + " AND " + DBTablesAndFields.FieldItemMasterProcessId + " = " + processId.ToString() + " AND " + DBTablesAndFields.FieldItemMasterPushsedToErp + " = 1)";
         string updateCmd;
-        bool? configRevsEnabled = RevScheme.ConfigRevsEnabled;
-        if (configRevsEnabled.GetValueOrDefault() & configRevsEnabled.HasValue)
+        if (RevScheme.ConfigRevsEnabled == true)
           updateCmd = "UPDATE " + Localizer.DocTable + " SET " + DBTablesAndFields.FieldDocumentItemMasterRev + " = " + Localizer.RevField + ", " + DBTablesAndFields.FieldDocumentItemMasterBy + " = '" + MyMwPdmApi.MyUserName.Replace("'", "''") + "', " + DBTablesAndFields.FieldDocumentItemMasterDate + " = GETDATE(), " + DBTablesAndFields.FieldDocumentItemMasterConfigRev + " = " + Localizer.ConfigRevField + " WHERE " + Localizer.RevField + " IS NOT NULL AND " + existsClause;
         else
           updateCmd = "UPDATE " + Localizer.DocTable + " SET " + DBTablesAndFields.FieldDocumentItemMasterRev + " = " + Localizer.RevField + ", " + DBTablesAndFields.FieldDocumentItemMasterBy + " = '" + MyMwPdmApi.MyUserName.Replace("'", "''") + "', " + DBTablesAndFields.FieldDocumentItemMasterDate + " = GETDATE() WHERE " + Localizer.RevField + " IS NOT NULL AND " + existsClause;

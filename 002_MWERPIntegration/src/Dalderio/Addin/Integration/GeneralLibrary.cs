@@ -226,7 +226,7 @@ namespace Dalderio.Addin.Integration
                     decimal i = Convert.ToInt32(c);
                     // Subtracting 64 maps 'A'..'Z' to 1..26 by character code; characters outside
                     // A-Z are not rejected and produce values outside that range.
-                    int l = (int)(i - (Decimal)64);
+                    int l = (int)(i - 64);
                     ret = Curr + l;
                     // Shifts the running total one base-26 place before the next letter is added.
                     Curr = ret * 26;
