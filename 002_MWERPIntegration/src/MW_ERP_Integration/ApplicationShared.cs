@@ -79,8 +79,7 @@ namespace MW_ERP_Integration
         {
           Log.TraceStart("MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString());
           // Reading ErpIntegrationType here may trigger the one-time installation check.
-          EnumIntegrations enumIntegrations = ApplicationShared.ErpIntegrationType;
-          switch (enumIntegrations)
+          switch (ApplicationShared.ErpIntegrationType)
           {
             case EnumIntegrations.CadLink:
               Log.WriteDebug("Setting Integrator to CadLink", "MW_ERP_Integration.ApplicationShared", MethodBase.GetCurrentMethod().ToString());
